@@ -1,0 +1,19 @@
+namespace DawnOfMan
+{
+	public class AiRuleCelebrate : AiRule
+	{
+		public AiRuleCelebrate() { }
+
+		/// <summary>
+		/// Victorious beings celebrate ahead of any later rule.
+		/// </summary>
+		public override bool run(Being being) {
+			if (being.hasAnyStatusFlag(StatusFlags.Victorious)) {
+				being.setState(BeingStateCelebrating.create());
+				return true;
+			}
+
+			return false;
+		}
+	}
+}

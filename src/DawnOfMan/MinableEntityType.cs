@@ -1,0 +1,22 @@
+using MeldeMex;
+using UnityEngine;
+
+namespace DawnOfMan
+{
+  public class MinableEntityType : PhysicalEntityType
+  {
+    /// <summary>
+    /// The selection material is ignored.
+    /// </summary>
+    public MinableEntityType(string name, string id, Material selectionMaterial)
+    {
+      mName = name;
+      mId = id;
+    }
+
+    public override SelectionMode getSelectionMode()
+    {
+      return SelectionMode.SeparateOutline;
+    }
+  }
+}

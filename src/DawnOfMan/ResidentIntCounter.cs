@@ -1,0 +1,29 @@
+using MeldeMex;
+
+namespace DawnOfMan
+{
+  /// <summary>
+  /// Counts residents of one gender and age.
+  /// </summary>
+  public class ResidentIntCounter : IntCounter
+  {
+    private Gender mGender;
+    private Age mAge;
+
+    /// <summary>
+    /// Never read in this class.
+    /// </summary>
+    private const float Period = 1.332f;
+
+    public ResidentIntCounter(Gender gender, Age age)
+    {
+      mGender = gender;
+      mAge = age;
+    }
+
+    public int getCount()
+    {
+      return EntityManager.CurrentInstance.getResidentCount(mGender, mAge);
+    }
+  }
+}

@@ -1,0 +1,12 @@
+namespace MeldeMex
+{
+/// <summary>
+/// How a background texture fills its area.
+/// </summary>
+public enum BackgroundType
+{
+	Simple,
+    Mosaic,
+    HorizontalMosaic,
+};
+}

@@ -1,0 +1,13 @@
+namespace MeldeMex
+{
+/// <summary>
+/// Which color a modifier changes; Ignore leaves all colors as they are.
+/// </summary>
+public enum                 ColorModifierType
+	{
+	Ignore,
+	Color,
+	ContentColor,
+	BackgroundColor
+	};
+}

@@ -1,0 +1,13 @@
+namespace MeldeMex
+{
+/// <summary>
+/// Skin materials for drawing lines; Count stays last.
+/// </summary>
+public enum						SkinMaterial
+	{
+	ChartLine,
+	ToggleLine,
+
+	Count
+	}
+}

@@ -1,0 +1,14 @@
+namespace MeldeMex
+{
+/// <summary>
+/// Interface sounds; Count stays last as the number of sounds.
+/// </summary>
+public enum                 	SkinSound
+	{
+	Click,
+	Toggle,
+	Cancel,
+
+	Count
+	};
+}

@@ -1,0 +1,7 @@
+namespace MeldeMex
+{
+/// <summary>
+/// Returns a string when asked, so text can change at runtime.
+/// </summary>
+public delegate string StringCallback();
+}
