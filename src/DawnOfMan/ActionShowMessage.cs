@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using SimpleJSON;
 using MeldeMex;
 
 namespace DawnOfMan

@@ -249,7 +249,7 @@ namespace DawnOfMan
             // precedence over age.
             if(entityType is BuildableType)
             {
-                entityParameters = new EntityParameters(position, Quaternion.Euler(0f, rotation * Mathf.Rad2Deg, 0f), -1, 1.0f);
+                entityParameters = new EntityParameters(position, Quaternion.Euler(0f, rotation * Mathf.Rad2Deg, 0f), -1, 1.0f, null);
             }
             else if(yearsOld > 0)
             {

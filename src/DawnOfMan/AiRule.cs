@@ -257,7 +257,7 @@ namespace DawnOfMan {
         }
 
         public override void onTarget(Being being) {
-            being.setState(BeingStateEating.create(null));
+            being.setState(BeingStateEating.create());
         }
 
         /// <summary>

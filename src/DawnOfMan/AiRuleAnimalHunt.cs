@@ -13,7 +13,7 @@ namespace DawnOfMan
 		public override bool run(Being being) {
 			Animal animal = (Animal) being;
 
-			if (animal.getAge() >= Age.Foal && animal.getAnimalType().isPredator()) {
+			if (animal.getAge() >= Age.Adult && animal.getAnimalType().isPredator()) {
 				Stat nutrition = being.getNutrition();
 
 				if (nutrition.isLow()) {

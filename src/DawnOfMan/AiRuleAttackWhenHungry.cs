@@ -9,7 +9,7 @@ namespace DawnOfMan
 		public override bool run(Being being) {
 			// This fires only on critical nutrition, not merely low, and needs the
 			// AttackWhenHungry flag and an age of Foal or older.
-			if (being.hasAnyFlag(EntityFlags.AttackWhenHungry) && being.getAge() >= Age.Foal && being.getNutrition().isCritical()) {
+			if (being.hasAnyFlag(EntityFlags.AttackWhenHungry) && being.getAge() >= Age.Adult && being.getNutrition().isCritical()) {
 				Animal animal = (Animal) being;
 				Being targetEntity = TransientSingleton<EntityManager>.CurrentInstance.findThreatForAnimal(animal);
 

@@ -15,7 +15,7 @@ namespace DawnOfMan
 		/// storage. It goes to the node in front of the storage, at its half size along its facing.
 		/// </summary>
 		public override bool run(Being being) {
-			if (being.getAge() >= Age.Foal) {
+			if (being.getAge() >= Age.Adult) {
 				Transport transport = being.getAttached<Transport>();
 
 				if (transport != null && !transport.hasAnyFlag(EntityFlags.VeryHeavy)) {

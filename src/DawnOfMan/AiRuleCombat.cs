@@ -33,7 +33,7 @@ namespace DawnOfMan
                 
                 // Children never fight, even holding a weapon; they fall through to the flee
                 // branch.
-                if(weapon != null && being.getAge() >= AgeCategory.Young)
+                if(weapon != null && being.getAge() >= Age.Adult)
                 {
                     human.dropHeavyItemsAndTransport();
                     human.setToolProp(weapon.getResourceType());

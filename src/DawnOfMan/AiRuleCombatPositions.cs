@@ -19,7 +19,7 @@ namespace DawnOfMan
 
             if(canPerform(human)) 
             {
-                if(being.getAge() == AgeCategory.Child)
+                if(being.getAge() == Age.Young)
                 {
                     return sendToShelter(human);
                 }
@@ -119,7 +119,7 @@ namespace DawnOfMan
 
         private bool canFight(Being being)
         {
-            return being.getAge() >= AgeCategory.Young || 
+            return being.getAge() >= Age.Adult || 
                    being.hasTool(ResourceAttribute.Hunting, false) ||
                    being.hasTool(ResourceAttribute.Fighting, false);
         }

@@ -14,7 +14,7 @@ namespace DawnOfMan
 		public override bool run(Being being) {
 			AlertLevel alertLevel = TransientSingleton<SettlementManager>.CurrentInstance.getAlertLevel();
 
-			if (alertLevel != AlertLevel.None && being.isActive() && being.hasAnyFlag(EntityFlags.Defender) && being.getAge() >= Age.Foal)
+			if (alertLevel != AlertLevel.NoAlert && being.isActive() && being.hasAnyFlag(EntityFlags.Defender) && being.getAge() >= Age.Adult)
 				return sendToGate(being);
 
 			return false;

@@ -12,7 +12,7 @@ namespace DawnOfMan
 		/// distance.
 		/// </summary>
 		public override bool run(Being being) {
-			if (being.hasAnyFlag(EntityFlags.Defender) && being.getAge() >= Age.Foal) {
+			if (being.hasAnyFlag(EntityFlags.Defender) && being.getAge() >= Age.Adult) {
 				Being target = being.findBestAttacker(null, AttackerFlags.OnSight | AttackerFlags.WeighByTargeters);
 
 				if (target == null)

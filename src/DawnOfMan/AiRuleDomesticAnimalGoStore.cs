@@ -12,7 +12,7 @@ namespace DawnOfMan
 		/// water.
 		/// </summary>
 		public override bool run(Being being) {
-			if (being.getTeam() == Team.Player && being.getAge() >= Age.Foal && being.hasAnyFlag(EntityFlags.Draught) && being.getAttachmentCount() == 1) {
+			if (being.getTeam() == Team.Player && being.getAge() >= Age.Adult && being.hasAnyFlag(EntityFlags.Draught) && being.getAttachmentCount() == 1) {
 				Structure structure = TransientSingleton<EntityManager>.CurrentInstance.findNearestRegularStructure(being, EntityFlags.Storage);
 
 				if (structure != null) {

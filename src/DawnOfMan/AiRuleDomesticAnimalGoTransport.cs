@@ -27,7 +27,7 @@ namespace DawnOfMan
 			// The transport is checked again on arrival because another animal may have taken it.
 			// A baby is made adult so it can pull.
 			if (transport != null && transport.getAttachedEntity() == null) {
-				if (being.getAge() == Age.Baby)
+				if (being.getAge() == Age.Young)
 					being.forceAdult();
 
 				being.attach(transport);

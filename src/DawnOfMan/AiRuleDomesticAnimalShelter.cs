@@ -14,7 +14,7 @@ namespace DawnOfMan
 			Animal animal = (Animal) being;
 
 			if (animal.getTeam() == Team.Player && animal.hasAnyFlag(EntityFlags.Domestic) && animal.getAnimalType().canEatPlants() && animal.getAttachmentCount() == 0) {
-				if (animal.hasToShelter() || TransientSingleton<SettlementManager>.CurrentInstance.getAlertLevel() != AlertLevel.None) {
+				if (animal.hasToShelter() || TransientSingleton<SettlementManager>.CurrentInstance.getAlertLevel() != AlertLevel.NoAlert) {
 					if (!TransientSingleton<TaskManager>.CurrentInstance.anyTasksTargeting<TaskSlaughter>(animal)) {
 						Structure structure = TransientSingleton<EntityManager>.CurrentInstance.findNearestAvailableShelter(animal, animal.getAnimalType());
 
@@ -23,7 +23,7 @@ namespace DawnOfMan
 							// animal sprints, and otherwise it walks.
 							animal.detachAll();
 
-							if (TransientSingleton<SettlementManager>.CurrentInstance.getAlertLevel() != AlertLevel.None)
+							if (TransientSingleton<SettlementManager>.CurrentInstance.getAlertLevel() != AlertLevel.NoAlert)
 								animal.actionTo(structure, 1.0f, float.MaxValue, this, MoveFlags.Sprint);
 							else
 								animal.goTo(structure, this);

@@ -11,7 +11,7 @@ namespace DawnOfMan
 			// A draught animal with a cart that overlaps the storage footprint moves 4 to 5 units
 			// beyond its half size. It is offset one unit to its right, presumably to clear the
 			// cart.
-			if (being.getTeam() == Team.Player && being.getAge() >= Age.Foal && being.hasAnyFlag(EntityFlags.Draught) && being.getAttachmentCount() == 1) {
+			if (being.getTeam() == Team.Player && being.getAge() >= Age.Adult && being.hasAnyFlag(EntityFlags.Draught) && being.getAttachmentCount() == 1) {
 				Structure structure = TransientSingleton<EntityManager>.CurrentInstance.findNearestRegularStructure(being, EntityFlags.Storage);
 
 				if (structure != null) {

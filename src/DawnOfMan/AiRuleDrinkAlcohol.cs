@@ -17,7 +17,7 @@ namespace DawnOfMan
         {
             Human human = (Human)being;
             
-            if(human.hasToRecoverMorale() && being.getAge() >= AgeCategory.Young)
+            if(human.hasToRecoverMorale() && being.getAge() >= Age.Adult)
             {
                 Resource resource = human.findResource(EntityFlags.Alcoholic);
                 

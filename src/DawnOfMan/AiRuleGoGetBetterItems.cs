@@ -16,7 +16,7 @@ namespace DawnOfMan
 
         public override bool run(Being being)
         {
-            if(being.getAge() >= AgeCategory.Young)
+            if(being.getAge() >= Age.Adult)
             {
                 for(int i = 0; i < being.getSlotCount(); i++)
                 {     

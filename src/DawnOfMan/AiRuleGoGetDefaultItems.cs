@@ -16,7 +16,7 @@ namespace DawnOfMan
         {
             Human human = (Human)being;
 
-            if(being.getAge() >= AgeCategory.Young)
+            if(being.getAge() >= Age.Adult)
             {
                 // Every third being by id checks fishing then hunting; the rest check hunting then
                 // butchering, spreading tool kinds over the village.

@@ -32,7 +32,7 @@ namespace DawnOfMan
                     {
                         Transport transport = human.getCurrentTransport();
 
-                        if(transport == null && human.getAge() >= AgeCategory.Young)
+                        if(transport == null && human.getAge() >= Age.Adult)
                         {
                             transport = em.findFreeTransport(human, human.getPosition(), resource.getPosition(), 75f);
                         }
@@ -199,7 +199,7 @@ namespace DawnOfMan
 
         private bool canFetchSecondaryTargets(Human human, Resource resource, Transport transport)
         {
-            if(human.getAge() == AgeCategory.Child)
+            if(human.getAge() == Age.Young)
             {
                 return false;
             }

@@ -76,7 +76,7 @@ namespace DawnOfMan
                 return false;
             }
 
-            if(human.getAge() == AgeCategory.Child)
+            if(human.getAge() == Age.Young)
             {
                 return false;
             }

@@ -41,7 +41,7 @@ namespace DawnOfMan
                 return false;
             }
 
-            if (human.getAge() == Age.Baby)
+            if (human.getAge() == Age.Young)
             {
                 return false;
             }

@@ -18,7 +18,7 @@ namespace DawnOfMan
 
 				Resource weapon = raider.findWeapon();
 
-				if (weapon != null && being.getAge() >= Age.Foal) {
+				if (weapon != null && being.getAge() >= Age.Adult) {
 					raider.setToolProp(weapon.getResourceType());
 					raider.goAttack(target, weapon.getResourceType(), this);
 					raider.playBattlecrySound(target);

@@ -86,7 +86,7 @@ namespace DawnOfMan
                                 {
                                     // Optional materials only fill the slots left over after
                                     // required ones.
-                                    secondaryTargets.AddRange(entityManager.findFreeResourcesNear(resource, task.getOptionalMaterials(), SecondaryTargetRadius, freeCount));
+                                    secondaryTargets.AddRange(entityManager.findFreeResourcesNear(resource, task.getOptionalMaterials(), SecondaryTargetRadius, freeCount, transport != null));
                                 }
 
                                 PhysicalEntity goTarget = resource;

@@ -1,4 +1,3 @@
-using PelnonexCommon;
 using MeldeMex;
 using UnityEngine;
 

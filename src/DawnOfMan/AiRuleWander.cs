@@ -1,6 +1,5 @@
 using MeldeMex;
 using UnityEngine;
-using PelnonexCommon;
 
 namespace DawnOfMan
 {

@@ -189,7 +189,7 @@ namespace DawnOfMan
 		float getProductionSpeedFactor()
 		{
 			if (getAge() == Age.Old) return 0.75f;
-			if (getAge() == Age.Child) return 0.5f;
+			if (getAge() == Age.Young) return 0.5f;
 			return 1f;
 		}
 
@@ -199,8 +199,8 @@ namespace DawnOfMan
 		/// </summary>
 		void initRepearContextActions()
 		{
-			if (producesWool()) setRepeatContextAction(ContextActionType.Shear);
-			if (producesMilk()) setRepeatContextAction(ContextActionType.Milk);
+			if (producesWool()) setRepeatContextAction(ContextActionType.Shear, true);
+			if (producesMilk()) setRepeatContextAction(ContextActionType.Milk, true);
 		}
 
 		public override bool isSelectable()
@@ -331,7 +331,7 @@ namespace DawnOfMan
 			else if (getExtractableResources() != null)
 			{
 				ContextAction butcher = new ContextAction(ContextActionType.Butcher,
-					ContextActionFlags.RequiresGameMode | ContextActionFlags.RequiresResidents);
+					ContextActionFlags.RequiresExtractable | ContextActionFlags.DirectAllowed);
 				butcher.setRequiredAttributes(ResourceAttribute.Butchering, ResourceAttribute.Count);
 				ca.Add(butcher);
 			}
@@ -347,16 +347,16 @@ namespace DawnOfMan
 
 						if (producesWool())
 						{
-							ContextAction shear = new ContextAction(ContextActionType.Shear, ContextActionFlags.RequiresGameMode |
-								ContextActionFlags.RequiresAliveAnimal | ContextActionFlags.RequiresResidents);
+							ContextAction shear = new ContextAction(ContextActionType.Shear, ContextActionFlags.RequiresResource |
+								ContextActionFlags.RequiresAliveAnimal | ContextActionFlags.RepeaterAllowed);
 							shear.setRequiredAttributes(ResourceAttribute.Butchering, ResourceAttribute.Count);
 							ca.Add(shear);
 						}
 
 						if (producesMilk())
 						{
-							ContextAction milk = new ContextAction(ContextActionType.Milk, ContextActionFlags.RequiresGameMode |
-								ContextActionFlags.RequiresAliveAnimal | ContextActionFlags.RequiresResidents);
+							ContextAction milk = new ContextAction(ContextActionType.Milk, ContextActionFlags.RequiresResource |
+								ContextActionFlags.RequiresAliveAnimal | ContextActionFlags.RepeaterAllowed);
 							ca.Add(milk);
 						}
 					}
@@ -366,15 +366,15 @@ namespace DawnOfMan
 					TechType domesticationTech = getAnimalType().getDomesticationTech();
 					// Only young wild animals can be captured, and only for types that have a
 					// domestication tech.
-					if (getAge() == Age.Child && domesticationTech != null)
+					if (getAge() == Age.Young && domesticationTech != null)
 					{
-						ContextAction capture = new ContextAction(ContextActionType.Capture, ContextActionFlags.RequiresGameMode | ContextActionFlags.RequiresResidents);
+						ContextAction capture = new ContextAction(ContextActionType.Capture, ContextActionFlags.RequiresYoungAnimal | ContextActionFlags.DirectAllowed);
 						capture.setRequiredTech(domesticationTech);
 						
 						ca.Add(capture);
 					}
 
-					ContextAction hunt = new ContextAction(ContextActionType.Hunt, ContextActionFlags.RequiresResidents);
+					ContextAction hunt = new ContextAction(ContextActionType.Hunt, ContextActionFlags.DirectAllowed);
 					hunt.setRequiredAttributes(ResourceAttribute.Hunting, ResourceAttribute.Count);
 					ca.Add(hunt);
 				}
@@ -437,7 +437,7 @@ namespace DawnOfMan
 				{
 					// Kills by residents are only reported up to the MetalWorking era. After that
 					// era they produce no message.
-					if (TransientSingleton<KnowledgeManager>.CurrentInstance.getEra() <= Era.MetalWorking)
+					if (TransientSingleton<KnowledgeManager>.CurrentInstance.getEra() <= Era.CopperAge)
 					{
 						icon = GlobalResources.getContextIcon(ContextActionType.Slaughter);
 						text = StringList.get("message_death_slaughtered", getName(), attacker != null ? attacker.getName() : string.Empty);
@@ -632,7 +632,7 @@ namespace DawnOfMan
 
 		public override float getAnimationSpeedScale(AnimationType animationType)
 		{
-			if (mBeingSaveState.Age == Age.Child && animationType == AnimationType.Moving) return 1.5f;
+			if (mBeingSaveState.Age == Age.Young && animationType == AnimationType.Moving) return 1.5f;
 			return 1f;
 		}
 
@@ -686,7 +686,7 @@ namespace DawnOfMan
 		{
 			// Collision always uses the male model, and every age other than child shares the
 			// adult shape.
-			Age age = mBeingSaveState.Age == Age.Child ? Age.Child : Age.Adult;
+			Age age = mBeingSaveState.Age == Age.Young ? Age.Young : Age.Adult;
 			return getAnimalType().getModel(age, Gender.Male);
 		}
 
@@ -727,7 +727,7 @@ namespace DawnOfMan
 				for (int i = 0; i < l; i++)
 				{
 					Animal follower = mAnimalSaveState.Followers[i];
-					if (follower != null && follower.getAge() == Age.Child) return true;
+					if (follower != null && follower.getAge() == Age.Young) return true;
 				}
 			}
 		

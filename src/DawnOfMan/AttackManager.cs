@@ -232,14 +232,14 @@ namespace DawnOfMan
         {
             var audioPlayer = MusicPlayer.Instance;
             audioPlayer.stop();
-            audioPlayer.play((int)(extreme ? AudioListGameMusic.Id.Tension2 : AudioListGameMusic.Id.Tension), 0, 0);
+            audioPlayer.play(extreme ? AudioListGameMusic.ExtremeTensionPlaylist : AudioListGameMusic.TensionPlaylist, 0, 0);
         }
 
         private void playRegularMusic()
         {
             var audioPlayer = MusicPlayer.Instance;
             audioPlayer.stop();
-            audioPlayer.play((int)AudioListGameMusic.Id.Regular, AudioList<AudioListGameMusic>.Instance.SilenceTime,
+            audioPlayer.play(AudioListGameMusic.GamePlaylist, AudioList<AudioListGameMusic>.Instance.SilenceTime,
                 AudioList<AudioListGameMusic>.Instance.InitialSilenceTime);
         }
 

@@ -48,7 +48,7 @@ namespace DawnOfMan {
         	List<ContextAction> actions = new List<ContextAction>(8);
             // This check and the lookup below both pass the entity itself as the target.
             if (!TransientSingleton<TaskManager>.CurrentInstance.anyTasksTargeting(this)) {
-	        	ContextAction fishAction = new ContextAction(ContextActionType.Fish, ContextActionFlags.EnabledOnMap | ContextActionFlags.RequiresWater);
+	        	ContextAction fishAction = new ContextAction(ContextActionType.Fish, ContextActionFlags.DirectAllowed | ContextActionFlags.RequiresFish);
                 fishAction.setRequiredAttributes(ResourceAttribute.Fishing, ResourceAttribute.Count);
 	        	actions.Add(fishAction);
                 ContextAction extractWaterAction = new ContextAction(ContextActionType.ExtractWater, ContextActionFlags.None);

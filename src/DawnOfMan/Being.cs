@@ -796,7 +796,7 @@ namespace DawnOfMan
         }
 
         //---------------------------------------------------------
-        public void goTo(Vector3 position, float radius, AiRule aiRule, Task taskParameter = null)
+        public void goTo(Vector3 position, float radius, AiRule aiRule = null, Task taskParameter = null)
         {
             RaycastHit hitInfo;
             // Snaps the target to the terrain height within plus or minus 50. If nothing is hit,

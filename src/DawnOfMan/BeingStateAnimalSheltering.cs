@@ -96,7 +96,7 @@ namespace DawnOfMan
 
                 // Animals only leave the shelter in peace time, even when they would otherwise
                 // want to leave.
-                if (TransientSingleton<SettlementManager>.CurrentInstance.getAlertLevel() == AlertLevel.Peace)
+                if (TransientSingleton<SettlementManager>.CurrentInstance.getAlertLevel() == AlertLevel.NoAlert)
                 {
                     if (animal.hasToExitShelter())
                     {

@@ -33,7 +33,7 @@ namespace DawnOfMan
             // AnimationType.Count means the tool gives no melee animation, in which case the
             // unarmed attack is used.
             AnimationType at = (toolResourceType != null ? toolResourceType.getAttackMeleeAnimation() : AnimationType.Count);
-            AnimationType animationType = (at == AnimationType.Count ? AnimationType.AttackingUnarmed : at);
+            AnimationType animationType = (at == AnimationType.Count ? AnimationType.Attacking : at);
 
             SfxDefinition3D attackDefinition = AudioList<AudioListGameEntities>.Instance.getAttackSound(mBeing.getBeingType());
             Human human = mBeing as Human;
@@ -52,7 +52,7 @@ namespace DawnOfMan
             if (target != null)
             {
                 // Two beings on team Alpha must never fight; this is treated as a fatal error.
-                if (target.getTeam() == Factions.Alpha && mBeing.getTeam() == Factions.Alpha)
+                if (target.getTeam() == Team.Player && mBeing.getTeam() == Team.Player)
                 {
                     throw new System.Exception("Player entity trying to attack another player entity");
                 }
@@ -162,7 +162,7 @@ namespace DawnOfMan
 
                     // Attacks on team Alpha or on the controllable animal type raise the danger
                     // alert.
-                    if (targetEntity.getTeam() == Factions.Alpha || TransientSingleton<SettlementManager>.CurrentInstance.getControllableAnimal() == targetEntity.getPhysicalEntityType())
+                    if (targetEntity.getTeam() == Team.Player || TransientSingleton<SettlementManager>.CurrentInstance.getControllableAnimal() == targetEntity.getPhysicalEntityType())
                     {
                         TransientSingleton<AttackManager>.CurrentInstance.onDanger(mBeing);
                     }

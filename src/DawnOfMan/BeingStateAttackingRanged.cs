@@ -180,7 +180,7 @@ namespace DawnOfMan
                     }
 
                     AnimationType at = mWeaponType.getAttackRangedAnimation();
-                    AnimationType animationType = (at == AnimationType.Count ? AnimationType.Aiming : at);
+                    AnimationType animationType = (at == AnimationType.Count ? AnimationType.AttackingRanged : at);
 
                     mBeing.playAnimation(animationType, WrapMode.Once, AudioList<AudioListGame>.Instance.AttackRanged);
                     // Turning is skipped within 1 unit, where the direction would be unstable.

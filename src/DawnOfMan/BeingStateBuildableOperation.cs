@@ -44,7 +44,7 @@ namespace DawnOfMan
         {
             // After a load the animation matches the saved action; the building phase starts with
             // BuildingHighUp until the next switch.
-            mBeing.playAnimation( mBuildableOperationSaveState.Action == Action.Moving ? AnimationType.Moving : AnimationType.BuildingHighUp, WrapMode.Loop);
+            mBeing.playAnimation( mBuildableOperationSaveState.Action == Action.Moving ? AnimationType.Moving : AnimationType.Building, WrapMode.Loop);
             mBeing.setActiveProp(null);
         }
 

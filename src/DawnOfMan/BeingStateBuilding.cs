@@ -50,7 +50,7 @@ namespace DawnOfMan
         protected override AnimationType getAnimationType()
         {
             // Structures taller than 2 units use the reach-up animation.
-            return (mBuildableOperationSaveState.Buildable.Value.getHeight() > 2.0f ? AnimationType.BuildingHighUp : AnimationType.BuildingDown);
+            return (mBuildableOperationSaveState.Buildable.Value.getHeight() > 2.0f ? AnimationType.Building : AnimationType.BuildingLow);
         }
     }
 }

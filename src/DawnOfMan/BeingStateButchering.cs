@@ -35,7 +35,7 @@ namespace DawnOfMan {
 			Human otherHumanPerformer = null;
 			// When another performer is already near, this one is moved to a random point around
 			// the carcass at its target distance, facing the carcass, so the two do not overlap.
-			if ( humanInstance.isNearOtherPerformer( out otherHumanPerformer ) ) {
+			if ( humanInstance.isNearOtherPerformer( ref otherHumanPerformer ) ) {
 				Being targetBeing = mButcheringSaveState.ButcheredBeing.Value;
 				Vector3 randomFlatDirection = RandomGenerator.Instance.randomFlatDirection();
 				Vector3 targetPosition = GameUtil.floorPosition( targetBeing.getPosition() + randomFlatDirection * targetBeing.getTargetDistance() );

@@ -392,7 +392,7 @@ namespace DawnOfMan
 					}
 				}
 
-				AnimationFlags flags = hasMoveFlag(MoveFlags.RandomizeAnimation) ? AnimationFlags.UseRandomSpeed : AnimationFlags.None;
+				AnimationFlags flags = hasMoveFlag(MoveFlags.RandomizeAnimation) ? AnimationFlags.RandomomizeStart : AnimationFlags.None;
 				mBeing.playAnimation(animationType, WrapMode.Loop, 0.4f, flags, null);
 				mMovingSaveState.TargetSpeed = getMoveSpeed();
 			}

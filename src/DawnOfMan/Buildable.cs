@@ -110,7 +110,7 @@ namespace DawnOfMan
 				// of the frame, and the old object is detached so it stops counting as a child
 				// right away.
 				Vector3 childOffset = mChildObject.transform.localPosition;
-				Destroy(mChildObject);
+				Object.Destroy(mChildObject);
 				mChildObject.transform.parent = null;
 				mChildObject = instantiateModel(model);
 				mRendererObject = mChildObject;
@@ -252,7 +252,7 @@ namespace DawnOfMan
 		/** Update the pile of materials next to the Buildable. */
 		private void updateConstructionMaterialProps()
 		{
-			Destroy(mConstructionMaterialProps);
+			Object.Destroy(mConstructionMaterialProps);
 			mConstructionMaterialProps = null;
 			// Only show extra materials for structures that are not yet built.
 			if (!isBuilt())
@@ -300,7 +300,7 @@ namespace DawnOfMan
 					// Seeding with id plus index gives each prop the same place on every rebuild,
 					// so the pile does not jump as progress changes.
 					RandomGenerator rand = new RandomGenerator(getId() + i);
-					GameObject model = (GameObject) Instantiate(matsList[i].getModel(0));
+					GameObject model = (GameObject) Object.Instantiate(matsList[i].getModel(0));
 
 					model.transform.SetParent(mConstructionMaterialProps.transform, false);
 					model.transform.position = getPosition() + rand.rangeFlatVector(scatterDist);

@@ -59,11 +59,11 @@ namespace DawnOfMan
 				
 				// Each wall piece is optional and may stay null.
 				buildableVariantData.mWallModels[(int)WallModel.Diagonal] = ResourceUtil.tryLoad<GameObject>( mp+"Diagonal" );
-				buildableVariantData.mWallModels[(int)WallModel.Corner] = ResourceUtil.tryLoad<GameObject>( mp+"Corner90" );
+				buildableVariantData.mWallModels[(int)WallModel.Corner90] = ResourceUtil.tryLoad<GameObject>( mp+"Corner90" );
 				buildableVariantData.mWallModels[(int)WallModel.Triple] = ResourceUtil.tryLoad<GameObject>( mp+"Triple" );
 
 				buildableVariantData.mWallConstructionModels[(int)WallModel.Diagonal] = buildableVariantData.loadPartialModels( mp+"DiagonalConstruction", "Construction" );
-				buildableVariantData.mWallConstructionModels[(int)WallModel.Corner] = buildableVariantData.loadPartialModels( mp+"Corner90Construction", "Construction" );
+				buildableVariantData.mWallConstructionModels[(int)WallModel.Corner90] = buildableVariantData.loadPartialModels( mp+"Corner90Construction", "Construction" );
 				buildableVariantData.mWallConstructionModels[(int)WallModel.Triple] = buildableVariantData.loadPartialModels( mp+"TripleConstruction", "Construction" );
 
 				string tp = variantPath + "/" + id + suffix;				

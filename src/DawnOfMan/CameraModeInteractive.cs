@@ -107,7 +107,7 @@ namespace DawnOfMan
             mAcceleration.y -= GameUtil.getInputAxis(GameAction.CameraZoomOut, GameAction.CameraZoomIn) * zoomAcceleration;
 
             float rotationAxis = GameUtil.getInputAxis(GameAction.CameraRotateLeft, GameAction.CameraRotateRight);
-            if (Input.GetMouseButton((int)PCInput.MouseButton.Middle))
+            if (Input.GetMouseButton(2))
             {
                 float mouseAxis = Input.GetAxis("MouseX");
                 if (rotationMode == CameraRotationMode.Orbit)
@@ -119,7 +119,7 @@ namespace DawnOfMan
 
                 rotationAxis += mouseAxis;
             }
-            if (rotationMode == CameraRotationMode.Spin)
+            if (rotationMode == CameraRotationMode.Turn)
             {
                 mRotationAcceleration += rotationAxis * rotationAcceleration;
             }
@@ -132,7 +132,7 @@ namespace DawnOfMan
             mPitchAcceleration += pitchAxis * pitchAcceleration;
 
             // Paning using the mouse
-            if (!Application.isEditor && !Input.GetMouseButton((int)PCInput.MouseButton.Middle))
+            if (!Application.isEditor && !Input.GetMouseButton(2))
             {
                 float panMargin = Screen.height * 0.01f; // 1% of the screen height
                 Vector3 mousePosition = Input.mousePosition;

@@ -200,7 +200,7 @@ namespace DawnOfMan {
             }
             if (this.hasAnyFlag(ContextActionFlags.RequiresYoungAnimal)) {
                 Animal animal = associatedEntity as Animal;
-                if (animal == null || animal.getAge() != Animal.AgeType.Young) {
+                if (animal == null || animal.getAge() != Age.Young) {
                     errorMessage = StringList.get("disabled_reason_not_young");
                     return false;
                 }
@@ -316,7 +316,7 @@ namespace DawnOfMan {
             }
             // Any action that needs a tool attribute also bans children, just like RequiresAdult.
             if (this.mRequiredAttribute != ResourceAttribute.Count || this.hasAnyFlag(ContextActionFlags.RequiresAdult)) {
-                if (performer.getAge() == Human.AgeType.Child) {
+                if (performer.getAge() == Age.Young) {
                     errorMessage = StringList.get("disabled_no_children_allowed", this.getName());
                     return false;
                 }

@@ -214,7 +214,7 @@ namespace DawnOfMan
         mState.Time = 0;
         mState.TotalTime = disaster.getTotalTime() + Singleton<RandomGenerator>.Instance.range(-disaster.getTotalTimeVariance(), disaster.getTotalTimeVariance());
 
-        TransientSingleton<MessageLog>.CurrentInstance.add(StringList.get(Util.camelCaseToLowerCase(disaster.GetType().Name)), disaster.getIcon());
+        TransientSingleton<MessageLog>.CurrentInstance.add(StringList.get(Util.camelCaseToLowerCase(disaster.GetType().Name)), disaster.getIcon(), null);
 
         mState.NextDisasters[index] = 0;
       }

@@ -2750,7 +2750,7 @@ namespace DawnOfMan
             {
                 return false;
             }
-            return animal.getDangerLevel() <= DangerLevel.Easy && animal.isAlive() && !animalType.hasAnyFlag(EntityFlags.Domestic);
+            return animal.getDangerLevel() <= DangerLevel.VeryLow && animal.isAlive() && !animalType.hasAnyFlag(EntityFlags.Domestic);
         }
 
         private bool isAlive(Human human, object parameter)

@@ -9,7 +9,7 @@ namespace DawnOfMan {
         /// <summary>
         /// Returns the nearest entity of type T that passes the predicate, or null if none does.
         /// </summary>
-        public static T findNearestPredicate<T>(List<Entity> entities, Vector3 position, EntityPredicate<T> predicate, object parameter)
+        public static T findNearestPredicate<T>(List<Entity> entities, Vector3 position, EntityPredicate<T> predicate, object parameter = null)
             where T : PhysicalEntity {
             T nearestEntity = null;
             float minDistance = float.MaxValue;
@@ -50,7 +50,7 @@ namespace DawnOfMan {
         /// Same as findNearestPredicate, but only entities the being can reach are counted. being
         /// must be non-null once any entity passes the predicate.
         /// </summary>
-        public static T findNearestReachablePredicate<T>(List<Entity> entities, Being being, Vector3 position, EntityPredicate<T> predicate, object parameter)
+        public static T findNearestReachablePredicate<T>(List<Entity> entities, Being being, Vector3 position, EntityPredicate<T> predicate, object parameter = null)
             where T : PhysicalEntity
         {
             T nearestEntity = null;
@@ -89,7 +89,7 @@ namespace DawnOfMan {
         /// Picks the entity with the lowest score. The predicate returns false to reject an entity
         /// and writes the score through the ref argument.
         /// </summary>
-        public static T findBestPredicate<T>(List<Entity> entities, Vector3 position, EntityScorePredicate<T> predicate, object parameter)
+        public static T findBestPredicate<T>(List<Entity> entities, Vector3 position, EntityScorePredicate<T> predicate, object parameter = null)
             where T : PhysicalEntity
         {
             T bestEntity = null;

@@ -425,7 +425,7 @@ namespace DawnOfMan
 			return amount;
 		}
 
-		public Animal spawnAnimal(AnimalType animalType, Age age, Gender gender, Animal leader, Vector3? presetPosition)
+		public Animal spawnAnimal(AnimalType animalType, Age age, Gender gender, Animal leader, Vector3? presetPosition = null)
 		{
 			RandomGenerator randomGenerator = Singleton<RandomGenerator>.Instance;
 			Vector3 position;

@@ -157,7 +157,7 @@ namespace DawnOfMan {
 				Profile profile					= Singleton<Profile>.Instance;
 				// Hints rotate through the profile's counter modulo the hint count, and the
 				// counter is saved at once.
-				mLoadingHint					= StringReplacer.replace(StringList.get("hint_" + (profile.getNextHint() % hintCount)), ReplacementFlags.Color);
+				mLoadingHint					= StringReplacer.replace(StringList.get("hint_" + (profile.getNextHint() % hintCount)), ReplacementFlags.Markup);
 
 				profile.incrementNextHint(hintCount);
 				profile.save();

@@ -480,10 +480,10 @@ namespace DawnOfMan
                 defaultPlaylist.add( song );
             }
 
-            musicPlayer.setPlaylist( MusicType.Default, defaultPlaylist );
+            musicPlayer.setPlaylist( AudioListGameMusic.GamePlaylist, defaultPlaylist );
 
-            musicPlayer.setPlaylist( MusicType.Tension, musicList.TensionMusic );
-            musicPlayer.setPlaylist( MusicType.ExtremeTension, musicList.ExtremeTensionMusic );
+            musicPlayer.setPlaylist( AudioListGameMusic.TensionPlaylist, musicList.TensionMusic );
+            musicPlayer.setPlaylist( AudioListGameMusic.ExtremeTensionPlaylist, musicList.ExtremeTensionMusic );
             Singleton<SfxPlayer>.Instance.setCamera( TransientSingleton<GameCamera>.CurrentInstance.getCameraComponent() );
 
             return true;
@@ -511,7 +511,7 @@ namespace DawnOfMan
 
         public override void onReady()
         {
-            Singleton<MusicPlayer>.Instance.play( MusicType.Default,
+            Singleton<MusicPlayer>.Instance.play( AudioListGameMusic.GamePlaylist,
                 AudioList<AudioListGameMusic>.Instance.SilenceTime,
                 AudioList<AudioListGameMusic>.Instance.InitialSilenceTime );
 
@@ -749,7 +749,7 @@ namespace DawnOfMan
         /// </summary>
         private void onSaveLoaded( FileOpResult result, byte[] data )
         {
-            if ( result == FileOpResult.Ok )
+            if ( result == FileOpResult.Success )
             {
                 mSaveData = data;
             }

@@ -79,7 +79,7 @@ namespace DawnOfMan
 
             Singleton<AchievementManager>.Instance.init();
 
-            Singleton<MusicPlayer>.Instance.setPlaylist( MusicType.Title, titlePlaylist );
+            Singleton<MusicPlayer>.Instance.setPlaylist( AudioListGlobal.TitlePlaylist, titlePlaylist );
 
 
             return true;

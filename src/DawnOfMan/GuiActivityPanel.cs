@@ -1,7 +1,6 @@
 using System;
 using MeldeMex;
 using System.Collections.Generic;
-using PelnonexEngine;
 using UnityEngine;
 
 namespace DawnOfMan

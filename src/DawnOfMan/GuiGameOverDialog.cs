@@ -17,7 +17,7 @@ namespace DawnOfMan
       GuiGridLayout layout = new GuiGridLayout(1, GuiFlags.None);
       layout.setOuterMargin(GuiConstants.getMargin() * 2.0f);
       layout.setInnerMargin(GuiConstants.getMargin());
-      GuiLabel label = new GuiLabel(text, GuiElementSize.Small, GuiFlags.AlignLeft | GuiFlags.CenterVertically, Screen.height * 0.395f);
+      GuiLabel label = new GuiLabel(text, GuiElementSize.Small, GuiFlags.CenterVertically, Screen.height * 0.395f);
       label.setTextColor(GuiSettings.Instance.TextColor);
 
       GuiGridLayout bgLayout = new GuiGridLayout(1, GuiFlags.CenterHorizontally);

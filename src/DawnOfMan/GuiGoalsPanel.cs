@@ -20,8 +20,8 @@ namespace DawnOfMan
             {
                 // Reads Goal.Value, so every entry must have a goal set. The text key is "goal_"
                 // plus the goal id.
-                string description = StringReplacer.replace(StringList.get("goal_" + goals[i].Goal.Value.getId()), ReplacementFlags.Numbers | ReplacementFlags.Keys);
-                GuiLabel descriptionLabel = new GuiLabel(description, GuiElementSize.Small, GuiFlags.WordWrap | GuiFlags.AlignMiddle, float.MaxValue);
+                string description = StringReplacer.replace(StringList.get("goal_" + goals[i].Goal.Value.getId()), ReplacementFlags.Markup | ReplacementFlags.Controls);
+                GuiLabel descriptionLabel = new GuiLabel(description, GuiElementSize.Small, GuiFlags.AutoSize | GuiFlags.CenterVertically, float.MaxValue);
                 descriptionLabel.setTextColor(GuiSettings.Instance.TextColor);
 
                 grid.add(descriptionLabel);
@@ -55,8 +55,8 @@ namespace DawnOfMan
             // first column of its row.
             if(hintId != null)
             {
-                string hint = StringReplacer.replace(StringList.get(hintId), ReplacementFlags.Numbers | ReplacementFlags.Keys);
-                GuiLabel hintLabel = new GuiLabel(hint, GuiElementSize.Small, GuiFlags.WordWrap | GuiFlags.AlignMiddle, float.MaxValue);
+                string hint = StringReplacer.replace(StringList.get(hintId), ReplacementFlags.Markup | ReplacementFlags.Controls);
+                GuiLabel hintLabel = new GuiLabel(hint, GuiElementSize.Small, GuiFlags.AutoSize | GuiFlags.CenterVertically, float.MaxValue);
                 hintLabel.setTextColor(GuiSettings.Instance.TextColor);
                 grid.add(hintLabel);
             }

@@ -194,7 +194,7 @@ namespace DawnOfMan
             // can re-query them.
             label.setTooltip(stringCallback());
 
-            GuiBar bar = new GuiBar(stringCallback, floatCallback, elementSize, GuiFlags.ShowPercentage | GuiFlags.CenterVertically);
+            GuiBar bar = new GuiBar(stringCallback, floatCallback, elementSize, GuiFlags.DisplayPercentage | GuiFlags.CenterVertically);
             bar.setColor(GuiSettings.Instance.BarNeutral);
 
             layout.add(label);

@@ -48,7 +48,7 @@ namespace DawnOfMan
             Icon iconId = Icon.MilestoneLocked;
             // A completed milestone gets a separate icon in hardcore mode; locked ones look the
             // same in every mode.
-            if (unlocked) iconId = (GameModeManager.CurrentInstance.getGameModeType() == GameModeType.Hardcore) ? Icon.MilestoneCompletedHard : Icon.MilestoneCompleted;
+            if (unlocked) iconId = (GameModeManager.CurrentInstance.getGameModeType() == GameModeType.Hardcore) ? Icon.MilestoneUnlockedHardcore : Icon.MilestoneUnlocked;
             
             GuiGridLayout layout = new GuiGridLayout(2);
             layout.setOuterMargin(0f);

@@ -80,7 +80,7 @@ public class GuiQuickPanel : SelfSerializable
 
 		// Toggle button between quick panel and selector
 		Texture2D quickPanelSelect = GlobalResources.getIcon(mSaveState.CurrentLayout ==
-			QuickPanelLayout.Selector ? Icon.QuickPanelBack : Icon.QuickPanelMore);
+			QuickPanelLayout.Selector ? Icon.QuickPanelHide : Icon.QuickPanelShow);
 		GuiButton panelButton = new GuiButton(quickPanelSelect,
 			string.Empty, GuiElementSize.VerySmall, showSelector, 0, GuiFlags.SmallTexture);
 
@@ -712,9 +712,9 @@ public class GuiQuickPanel : SelfSerializable
 
 		// Commensal animals show up as sheltering instead
 		CallbackCounter				count		= new CallbackCounter(TransientSingleton<EntityManager>.CurrentInstance.getAnimalCapacity, true);
-		GuiLabel					animalLabel = createLabel(
+		GuiLabel					shelteredLabel = createLabel(
 			TransientSingleton<EntityTypeConstants>.CurrentInstance.getStablesType().getIcon(), count.getCountString, getShelteredAnimalsTooltip, GuiElementSize.VerySmall);
-		layout.add(new GuiModifier(animalLabel, GuiSettings.Instance.IconColor, ColorModifierType.Color));
+		layout.add(new GuiModifier(shelteredLabel, GuiSettings.Instance.IconColor, ColorModifierType.Color));
 
 		return layout;
 	}

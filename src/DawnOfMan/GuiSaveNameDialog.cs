@@ -20,7 +20,7 @@ namespace DawnOfMan
 			background.setOuterMargin(GuiConstants.getMargin()*2.0f);
 			background.setInnerMargin(GuiConstants.getMargin());
 
-			mTextBox = new GuiTextBox(text, GuiElementSize.Medium, GuiFlags.FocusOnClick | GuiFlags.CenterHorizontally);
+			mTextBox = new GuiTextBox(text, GuiElementSize.Medium, GuiFlags.CenterHorizontally);
 			// Width follows the box's own height, ten times it, so it scales with the element
 			// size.
 			mTextBox.setWidth(mTextBox.getHeight()*10.0f);

@@ -157,7 +157,7 @@ namespace DawnOfMan
 			// margins between them; a narrower panel width shrinks the name and subtitle rather
 			// than the icons.
 			float labelWidth = width - spacing * 2.0f - iconWidh - smallIconWidth * 2.0f - spacing2;
-			GuiLabel nameLabel = new GuiLabel(entity.getName(), GuiElementSize.Medium, GuiFlags.AutoSize | GuiFlags.NoWrap, labelWidth);
+			GuiLabel nameLabel = new GuiLabel(entity.getName(), GuiElementSize.Medium, GuiFlags.AutoSize, labelWidth);
 			nameLabel.setTextColor(GuiSettings.Instance.TextColor);
 			nameLabel.setSkinFont(SkinFont.Bold);
 			GuiLabel infoLabel = new GuiLabel(entity.getSubtitle(), GuiElementSize.Small, GuiFlags.AutoHeight, labelWidth);
@@ -167,7 +167,7 @@ namespace DawnOfMan
 			if (being != null)
 			{
 				// Age is shown only for own-team beings.
-				if (being.getTeam() == Team.Alpha)
+				if (being.getTeam() == Team.Player)
 				{
 					infoLabel.setTooltip(StringList.get("years_old") + StringList.get("colon") + being.getYearsOld());
 				}
@@ -463,7 +463,7 @@ namespace DawnOfMan
 					productionLayout.add(productionLabel);
 					GuiBar productionBar = new GuiBar(
 						new StringCallback(productionType.getName), new FloatCallback(animal.getProductionRatio),
-						GuiElementSize.Small, GuiFlags.CenterVertically | GuiFlags.Smooth | GuiFlags.AutoWidth);
+						GuiElementSize.Small, GuiFlags.CenterVertically | GuiFlags.Smooth | GuiFlags.AutoSize);
 					productionLayout.add(productionBar);
 					gridLayout.add(productionLayout);
 				}
@@ -576,7 +576,7 @@ namespace DawnOfMan
 			innerLayout.add(new GuiModifier(
 				new GuiLabel(icon, null, name, GuiElementSize.Medium, GuiFlags.None),
 					GuiSettings.Instance.IconColor, ColorModifierType.Color));
-			innerLayout.add(new GuiBar(name, callback, null, GuiElementSize.Small, GuiFlags.Smooth | GuiFlags.AutoWidth));
+			innerLayout.add(new GuiBar(name, callback, null, GuiElementSize.Small, GuiFlags.Smooth | GuiFlags.AutoSize));
 			gridLayout.add(innerLayout);
 		}
 
@@ -664,7 +664,7 @@ namespace DawnOfMan
 							GuiFlags.AutoHeight | GuiFlags.Smooth);
 						// Health and constitution bars show absolute points against max health,
 						// rounded to a whole number.
-						if (stat.getStatType() == StatType.Health || stat.getStatType() == StatType.Constitution)
+						if (stat.getStatType() == StatType.Health || stat.getStatType() == StatType.Condition)
 						{
 							statBar.setMaxPoints(Mathf.RoundToInt(entity.getMaxHealth()));
 						}
@@ -709,8 +709,8 @@ namespace DawnOfMan
 			conditionLayout.add(new GuiSpacing(GuiConstants.getMargin() * 0.5f, 1.0f));
 			GuiBar conditionBar = new GuiBar(stat.getName(),
 				new FloatCallback(stat.getValue), new ColorCallback(stat.getColor), GuiElementSize.Small,
-				GuiFlags.Smooth | GuiFlags.AutoWidth);
-			if (stat.getStatType() == StatType.Health || stat.getStatType() == StatType.Constitution)
+				GuiFlags.Smooth | GuiFlags.AutoSize);
+			if (stat.getStatType() == StatType.Health || stat.getStatType() == StatType.Condition)
 			{
 				conditionBar.setMaxPoints(Mathf.RoundToInt(entity.getMaxHealth()));
 			}
@@ -962,7 +962,7 @@ namespace DawnOfMan
 			iconLabel.setTooltip(minableEntity.getName());
 			layout.add(iconLabel);
 			GuiBar bar = new GuiBar(minableEntity.getName(), new FloatCallback(minable.getRatio), null, GuiElementSize.Small,
-				GuiFlags.Smooth | GuiFlags.AutoWidth);
+				GuiFlags.Smooth | GuiFlags.AutoSize);
 			bar.setMaxPoints(minable.getOriginalAmount());
 			layout.add(bar);
 			gridLayout.add(layout);
@@ -978,7 +978,7 @@ namespace DawnOfMan
 			layout1.add(new GuiSpacing(GuiConstants.getMargin() * 0.5f, 1.0f));
 			layout1.add(new GuiBar(StringList.get("fish_amount"),
 				new FloatCallback(bankEntity.getBankRef().getBank().getFishAmount), null, GuiElementSize.Small,
-				GuiFlags.AutoWidth | GuiFlags.Smooth | GuiFlags.CenterVertically));
+				GuiFlags.AutoSize | GuiFlags.Smooth | GuiFlags.CenterVertically));
 
 			GuiGridLayout layout2 = new GuiGridLayout(-1, GuiFlags.None);
 
@@ -988,7 +988,7 @@ namespace DawnOfMan
 			layout2.add(new GuiSpacing(GuiConstants.getMargin() * 0.5f, 1.0f));
 			layout2.add(new GuiBar(StringList.get("mud_amount"),
 				new FloatCallback(bankEntity.getBankRef().getBank().getMudAmount), null, GuiElementSize.Small,
-				GuiFlags.AutoWidth | GuiFlags.Smooth | GuiFlags.CenterVertically));
+				GuiFlags.AutoSize | GuiFlags.Smooth | GuiFlags.CenterVertically));
 
 			gridLayout.add(layout1);
 			gridLayout.add(layout2);
@@ -1016,7 +1016,7 @@ namespace DawnOfMan
 						if (slot.getSlotType() == SlotType.Clothing ||
 							slot.getSlotType() == SlotType.Wood ||
 							slot.getSlotType() == SlotType.Rock ||
-							slot.getSlotType() == SlotType.Foundation ||
+							slot.getSlotType() == SlotType.Resource ||
 							slot.getSlotType() == SlotType.Tool ||
 							slot.getSlotType() == SlotType.SingleResource)
 						{

@@ -111,7 +111,7 @@ namespace DawnOfMan
 
 			//Add action
 			string taskTooltip = task.getName() + "\n" + StringList.get("tooltip_task");
-			GuiButton taskBtn = new GuiButton(task.getIcon(), taskTooltip, GuiElementSize.Small);
+			GuiButton taskBtn = new GuiButton(task.getIcon(), taskTooltip, GuiElementSize.Small, null);
 			// Cancelling is bound to right click only, so a left click on the task icon does
 			// nothing.
 			taskBtn.setRightClickCallback(new VoidParameterCallback(onCancelTask), task);

@@ -107,7 +107,7 @@ public class GuiTradePanel
 	GuiLabel createTradeValueLabel(String text, String tooltip = null, GuiElementSize size = GuiElementSize.Medium)
 	{
 		Color color = GuiSettings.Instance.TextColor;
-		GuiLabel label = new GuiLabel(text, size, GuiFlags.Inline | GuiFlags.CenterHorizontally, float.MaxValue);
+		GuiLabel label = new GuiLabel(text, size, GuiFlags.AutoSize | GuiFlags.CenterHorizontally, float.MaxValue);
 		label.setTextColor(color);
 		if (label != null) label.setTooltip(tooltip);
 		return label;
@@ -115,7 +115,7 @@ public class GuiTradePanel
 
 	private void addTitle(GuiGridLayout mainLayout, String id)
 	{
-		GuiLabel titleLabel = new GuiLabel(StringList.get(id), GuiElementSize.Medium, GuiFlags.CenterHorizontally | GuiFlags.VCentered, float.MaxValue);
+		GuiLabel titleLabel = new GuiLabel(StringList.get(id), GuiElementSize.Medium, GuiFlags.CenterHorizontally | GuiFlags.CenterVertically, float.MaxValue);
 		titleLabel.setTextColor(GuiSettings.Instance.TextColorBright);
 		mainLayout.add(titleLabel);
 	}

@@ -588,7 +588,7 @@ namespace DawnOfMan {
 				loadingHints = loadingHints + GameUtil.highlightText(j + 1 + ") ") + StringList.get("hint_" + j) + "\n";
 			}
 			// Control and formatting placeholders are replaced once, over the whole joined text.
-			loadingHints = StringReplacer.replace(loadingHints, ReplacementFlags.Controls | ReplacementFlags.Formatting);
+			loadingHints = StringReplacer.replace(loadingHints, ReplacementFlags.Controls | ReplacementFlags.Markup);
 			HelpTopic topic = new HelpTopic("loading_hints", StringList.get("loading_hints"), loadingHints, null, GlobalResources.getIcon(Icon.Help), HelpFlags.ExtraSpacing);
 			linkGroup.addLink("loading_hints");
 			mHelpData.addTopic(topic);

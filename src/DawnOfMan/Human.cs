@@ -410,7 +410,7 @@ namespace DawnOfMan
                 HumanType humanType = getHumanType();
                 // Slot layouts differ by age. Teens and adults share the default set. Null means
                 // the human cannot hold slots at all.
-                if (mBeingSaveState.Age == Age.Child)
+                if (mBeingSaveState.Age == Age.Young)
                 {
                     return humanType.getChildSlots();
                 }
@@ -500,7 +500,7 @@ namespace DawnOfMan
             {
                 return true;
             }
-            else if (SettlementManager.CurrentInstance.getAlertLevel() == AlertLevel.Normal &&
+            else if (SettlementManager.CurrentInstance.getAlertLevel() == AlertLevel.NoAlert &&
                     stat.isLow() &&
                     mHumanSaveState.Task.Value == null &&
                     getAttachedEntity() == null &&
@@ -858,7 +858,7 @@ namespace DawnOfMan
 
         protected override SfxDefinition getDeathSound()
         {
-            if (mBeingSaveState.Age == Age.Child)
+            if (mBeingSaveState.Age == Age.Young)
             {
                 return AudioList<AudioListGame>.Instance.DeathChild;
             }
@@ -879,7 +879,7 @@ namespace DawnOfMan
         {
             chance = AudioList<AudioListGame>.Instance.HumanIdleChance;
 
-            if (mBeingSaveState.Age == Age.Child)
+            if (mBeingSaveState.Age == Age.Young)
             {
                 return AudioList<AudioListGame>.Instance.IdleChild;
             }
@@ -1041,7 +1041,7 @@ namespace DawnOfMan
                 return false;
             }
 
-            if (mBeingSaveState.Age == Age.Child)
+            if (mBeingSaveState.Age == Age.Young)
             {
                 if (resource.hasAnyFlag(EntityFlags.Heavy))
                 {
@@ -1142,7 +1142,7 @@ namespace DawnOfMan
         public bool hasToolsAttribute(ResourceAttribute attribute)
         {
             // Children never count as having tool attributes, whatever is in their tool slots.
-            if (getAge() >= Age.Teen)
+            if (getAge() >= Age.Adult)
             {
                 //check tools first
                 int attachmentCount = getSlotCount();
@@ -1242,11 +1242,11 @@ namespace DawnOfMan
 
             // Children only match children, and teens and older only match each other, within the
             // same team and life state.
-            if (getAge() == Age.Child && human.getAge() == Age.Child)
+            if (getAge() == Age.Young && human.getAge() == Age.Young)
             {
                 return true;
             }
-            else if (getAge() >= Age.Teen && human.getAge() >= Age.Teen)
+            else if (getAge() >= Age.Adult && human.getAge() >= Age.Adult)
             {
                 return true;
             }
@@ -1430,7 +1430,7 @@ namespace DawnOfMan
         public override OrientedVolume calculateBoundingVolume()
         {
             BoundingBox boudingBox = null;
-            if (mBeingSaveState.Age == Age.Child)
+            if (mBeingSaveState.Age == Age.Young)
             {
                 boudingBox = new BoundingBox(new Vector3(0,0,0), new Vector3(1.7f, 0.5f, 0.5f));
             }

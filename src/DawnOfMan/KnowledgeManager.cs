@@ -257,7 +257,7 @@ namespace DawnOfMan
         public SuperEra getSuperEra()
         {
             // CopperAge and every later era count as Post.
-            return mSaveState.Era >= Era.CopperAge ? SuperEra.Post : SuperEra.Pre;
+            return mSaveState.Era >= Era.CopperAge ? SuperEra.MetalAge : SuperEra.StoneAge;
         }
 
         public int getHuntedAnimalCount(AnimalType animalType)

@@ -1,12 +1,13 @@
 namespace DawnOfMan
 {
 /// <summary>
-/// How a session starts: loading a save, a new game, or a new save scenario.
+/// How a game starts: a new game, a saved game, or a scenario that comes with a save (.sav
+/// beside its .scn).
 /// </summary>
-public enum                     LaunchMode
+public enum LaunchMode
 	{
-	LoadGame,
 	NewGame,
+	LoadGame,
 	NewSaveScenario
 	};
 }

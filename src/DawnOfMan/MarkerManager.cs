@@ -137,7 +137,7 @@ public class MarkerManager : TransientSingleton<MarkerManager>, SelfSerializable
 		{
 			for (int uiMarkerI = 0; uiMarkerI < mSaveState.UiMarkers.Count; ++uiMarkerI)
 			{
-				if (mSaveState.UiMarkers[uiMarkerI].getType() == UiMarkerType.Structure)
+				if (mSaveState.UiMarkers[uiMarkerI].getType() == UiMarkerType.Build)
 				{
 					// Assumes every Structure marker's entity type is a StructureType, so any
 					// other type throws on the cast.

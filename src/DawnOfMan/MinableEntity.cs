@@ -61,7 +61,7 @@ namespace DawnOfMan {
                     // The minable supplies its action as a string, which must match a
                     // ContextActionType name exactly or Enum.Parse throws.
                     ContextActionType action = (ContextActionType)System.Enum.Parse(typeof(ContextActionType), mMinableRef.getMinable().getContextAction());
-                    ContextAction contextAction = new ContextAction(action, ContextActionFlags.DirectAllowed | ContextActionFlags.EnabledOnMap);
+                    ContextAction contextAction = new ContextAction(action, ContextActionFlags.DirectAllowed);
                     // Only mining needs a mining attribute; any other parsed action has only the
                     // tech requirement.
                     if (action == ContextActionType.Mine) {

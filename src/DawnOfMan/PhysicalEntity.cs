@@ -288,7 +288,7 @@ namespace DawnOfMan
 			mCurrentSignMaterial = null;
 		}
 
-		public void playAnimation(AnimationType animation, WrapMode wrapMode, SfxDefinition3D sound = null)
+		public void playAnimation(AnimationType animation, WrapMode wrapMode = WrapMode.Loop, SfxDefinition3D sound = null)
 		{
 			if (mAnimationPlayer != null)
 			{

@@ -268,7 +268,7 @@ namespace DawnOfMan
                         {
                             validDoor = false;
                         }
-                        var arrow = GlobalResources.getModel(validDoor ? GlobalModel.Arrow : GlobalModel.ArrowRed);
+                        var arrow = GlobalResources.getModel(validDoor ? GlobalModel.Arrow : GlobalModel.ArrowInvalid);
                         // The arrow is swapped only when its prefab name differs, which avoids
                         // rebuilding it on every refresh.
                         if (arrow.name != mDoorArrowModels[i].name)
@@ -376,7 +376,7 @@ namespace DawnOfMan
 
         private Vector3 getGateDiagonalOffset()
         {
-            return mObject.transform.forward * (Constants.Sqrt2 * 0.5f) + mObject.transform.right * (Constants.Sqrt2 * 0.5f);
+            return mObject.transform.forward * (MathUtil.Sqrt2 * 0.5f) + mObject.transform.right * (MathUtil.Sqrt2 * 0.5f);
         }
     }
 }

@@ -79,7 +79,7 @@ namespace DawnOfMan
                         FieldPosition position1 = mPositions[i];
                         // Invalid spots get the second marker model, so the player can see which
                         // plants will be skipped.
-                        GlobalModel globalModel = position1.isValid() ? GlobalModel.PlacementMarker : GlobalModel.PlacementMarker2;
+                        GlobalModel globalModel = position1.isValid() ? GlobalModel.PlacementMarker : GlobalModel.PlacementMarkerInvalid;
                         GameObject markerObject = GameObject.Instantiate( GlobalResources.getModel( globalModel ) );
                         markerObject.transform.parent = mUi.transform;
                         markerObject.transform.position = position1.getPosition();

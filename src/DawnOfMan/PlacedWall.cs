@@ -45,7 +45,7 @@ namespace DawnOfMan
                 mUi = new GameObject();
                 mUi.name = "WallUI";
                 mPositions.Clear();
-                if ( mWallShape == WallShape.Linear )
+                if ( mWallShape == WallShape.LinearA )
                 {
                     doShapeLinear( mStartPosition, mEndPosition );
                 }

@@ -117,8 +117,8 @@ public class Plant : PhysicalEntity
 		// repaints neighbours with a third.
 		TerrainManager.CurrentInstance.addFoundations(getCellBounds(),
 		                                              mProductionMode == ProductionMode.Harvesting ?
-		                                              TerrainTexture.Field5 :
-		                                              TerrainTexture.Field2);
+		                                              TerrainTexture.Field :
+		                                              TerrainTexture.Dirt);
 
 		mNearestActiveNode = EntityManager.CurrentInstance.getNavigationGraph().findNearestActiveNode(getPosition());
 	}
@@ -523,8 +523,7 @@ public class Plant : PhysicalEntity
 		{
 			// User can command plant tasks only to unassigned location
 			ContextAction plantAction = new ContextAction(ContextActionType.Plant);
-			plantAction.setFlag(ContextActionFlags.RequiresCell | ContextActionFlags.CanRepeat | 
-			                    ContextActionFlags.CanSchedule | ContextActionFlags.FrontOfQueue);
+			plantAction.setFlag(ContextActionFlags.RequiresNotPlanted | ContextActionFlags.RepeaterAllowed);
 
 			if (mPlantingSeason.Length > 0)
 			{
@@ -536,10 +535,8 @@ public class Plant : PhysicalEntity
 			if (mProductionMode == ProductionMode.Harvesting)
 			{
 				ContextAction harvestAction = new ContextAction(ContextActionType.Harvest, GameAction.Count,
-				                                                ContextActionFlags.CanRepeat |
-				                                                ContextActionFlags.CanSchedule |
-				                                                ContextActionFlags.FrontOfQueue |
-				                                                ContextActionFlags.RequiresSeason);
+				                                                ContextActionFlags.RepeaterAllowed |
+				                                                ContextActionFlags.RequiresGrown);
 				
 				harvestAction.setRequiredSeason(mHarvestSeason);
 				
@@ -548,11 +545,9 @@ public class Plant : PhysicalEntity
 			else if (mProductionMode == ProductionMode.Collection)
 			{
 				ContextAction collectAction = new ContextAction(ContextActionType.Collect,
-				                                                ContextActionFlags.CanRepeat |
-				                                                ContextActionFlags.CanSchedule |
-				                                                ContextActionFlags.FrontOfQueue |
-				                                                ContextActionFlags.RequiresTargetType |
-				                                                ContextActionFlags.RequiresSeason);
+				                                                ContextActionFlags.RepeaterAllowed |
+				                                                ContextActionFlags.RequiresResource |
+				                                                ContextActionFlags.RequiresGrown);
 
 				// Only the first produced resource is used as the collect target, so this needs at
 				// least one entry, which Collection mode supplies from init.

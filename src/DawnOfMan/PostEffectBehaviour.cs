@@ -27,7 +27,7 @@ namespace DawnOfMan {
 		}
 		
 		public static void disable() {
-			Camera camera					= TransientSingleton<GameCamera>.CurrentInstance.getCameraObject();
+			GameObject camera				= TransientSingleton<GameCamera>.CurrentInstance.getCameraObject();
 			PostEffectBehaviour behaviour	= camera.GetComponent<PostEffectBehaviour>();
 			behaviour.enabled				= false;	// assumes enable was initially true
 		}

@@ -80,7 +80,7 @@ namespace DawnOfMan
 
     public void deserialize(Deserializer deserializer, DeserializerState deserializerState)
     {
-      deserializer.deserialize(ref mEnabled, deserializerState);
+      deserializer.deserialize(mEnabled, deserializerState);
     }
 
     public void toggle()
@@ -334,7 +334,7 @@ namespace DawnOfMan
           PhysicalEntity entity = entities[j] as PhysicalEntity;
 
           // Domestic animals and anything off the land surface keep their normal look.
-          if (entity.hasAnyFlag(EntityFlags.Domestic) == false && entity.getEnvironmentType() == EnvironmentType.LandSurface)
+          if (entity.hasAnyFlag(EntityFlags.Domestic) == false && entity.getEnvironmentType() == EnvironmentType.Land)
           {
             swapMaterial(entity.getGameObject(), getDangerColor(entity.getDangerLevel()), null);
           }
@@ -350,7 +350,7 @@ namespace DawnOfMan
         {
           PhysicalEntity entity = entities[j] as PhysicalEntity;
 
-          if (entity.getEnvironmentType() == EnvironmentType.LandSurface)
+          if (entity.getEnvironmentType() == EnvironmentType.Land)
           {
             swapMaterial(entity.getGameObject(), color, null);
           }

@@ -65,7 +65,7 @@ namespace DawnOfMan
 			// A missing or failed read leaves the default state but still marks the profile ready.
 			if (result == FileOpResult.Success) {
 				try {
-					Deserializer.deserializeData(data, filename: Filename, obj: mState);
+					Deserializer.deserializeData(data, Filename, mState);
 				} catch(SerializationException e) {
 					throw new GameException("Profile seems corrupted. Delete file: " + Util.getFilesFolder() + "/Profile/" + Filename + "\n" + e.getMessage());
 				}

@@ -1,5 +1,4 @@
 using MeldeMex;
-using SimpleJSON;
 using UnityEngine;
 
 namespace DawnOfMan {

@@ -13,7 +13,7 @@ namespace DawnOfMan
             public EntityAmounts Inputs = null;
             public EntityAmounts Outputs = null;
             public EntityAmounts Costs = null;
-            public TimeValue CraftingTime = null;
+            public TimeValue CraftingTime;
             public bool LaborRequired = false;
 
             /// <summary>

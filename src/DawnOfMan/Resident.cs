@@ -111,7 +111,7 @@ namespace DawnOfMan
 
             // The tool warning applies only when the base class set no warning (Count) and the
             // resident is a living non-child with no tool.
-            if (isAlive() && warningSign == WarningSign.Count && mBeingSaveState.Age > Age.Child && !containsAny(EntityFlags.Tool))
+            if (isAlive() && warningSign == WarningSign.Count && mBeingSaveState.Age > Age.Young && !containsAny(EntityFlags.Tool))
             {
                 warningSign = WarningSign.Tools;
 

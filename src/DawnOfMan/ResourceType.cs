@@ -23,14 +23,14 @@ namespace DawnOfMan
 
         private class State
         {
-            public TimeValue DecayTime = null;
+            public TimeValue DecayTime;
             public Dictionary<string, string> Attributes = new Dictionary<string, string>();
             public float Range = 1.5f;
             public float MeleeRange = 1.5f;
             public AnimationType AttackMeleeAnimation = AnimationType.Count;
             public AnimationType AttackRangedAnimation = AnimationType.Count;
             public float FuelContent = 0.0f;
-            public ProjectileType ProjectileType = null;
+            public ProjectileType ProjectileType = ProjectileType.None;
             public Era MinTradeEra;
             public Era MaxTradeEra = Era.IronAge;
             public Color32 PrimalVisionColor = Constants.ColorCyan;

@@ -14,7 +14,7 @@ namespace DawnOfMan {
 			if(scenario != null) {
 				if(scenario.getId() == "tutorial") {
 					stringId					= "presence_tutorial"; // "Scenario: Tutorial",
-				} else if(scenario.getCategory() == ScenarioCategory.Campaign) {
+				} else if(scenario.getCategory() == ScenarioCategory.Freeplay) {
 					if(scenario.getId() == "continental_dawn") {
 						stringId				= "presence_continental_dawn"; // "Scenario: Continental Dawn",
 					} else if(scenario.getId() == "the_northlands") {

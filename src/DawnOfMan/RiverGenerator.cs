@@ -673,7 +673,7 @@ namespace DawnOfMan
 				var direction = (getWorldPosition(cellPosition1) - worldPosition1).normalized;
 				var direction2 = (getWorldPosition(cellPosition3) - worldPosition3).normalized;
 
-				var fishingSirtoPosition = (Vector3)getWorldPosition(lakeInfo.getPosition());
+				var fishingSirtoPosition = new Vector3(getWorldPosition(lakeInfo.getPosition()).x, getWorldWaterHeight(), getWorldPosition(lakeInfo.getPosition()).y);
 				mBanks.Add(new BankDefinition(
 					createSpline(worldPosition1, worldPosition3, pierTangent1, pierTangent2),
 					createSpline(worldPosition1 + direction * 10, worldPosition3 + direction2 * 10, pierTangent1, pierTangent2),

@@ -567,7 +567,7 @@ namespace DawnOfMan
                     {
                         animal.resetWanderTime();
 
-                        MoveFlags moveFlags = doubleClick ? MoveFlags.IgnorePath | MoveFlags.Sprint : MoveFlags.Sprint;
+                        MoveFlags moveFlags = MoveFlags.Sprint;
                         if (animalTarget == null)
                         {
                             // Keeps each animal's offset from the group centre, scaled down.
@@ -577,7 +577,7 @@ namespace DawnOfMan
                             animal.actionTo(point, 0.5f, float.MaxValue, null, moveFlags);
                             validCommand = true;
                         }
-                        else if (animal.getAge() >= AnimalAge.Adult &&
+                        else if (animal.getAge() >= Age.Adult &&
                             animal.getAnimalType() != animalTarget.getAnimalType())
                         {
                             animal.actionTo(animalTarget, animal.getMeleeAttackRange(animalTarget), 30f,
@@ -729,14 +729,14 @@ namespace DawnOfMan
 
             if (shouldPickUpResource(resident, targetEntity))
             {
-                MoveFlags moveFlags = doubleClick ? MoveFlags.IgnorePath : MoveFlags.None;
+                MoveFlags moveFlags = doubleClick ? MoveFlags.Sprint : MoveFlags.None;
                 resident.detachVeryHeavyTransport();
                 resident.actionTo(targetEntity, targetEntity.getTargetDistance(), float.MaxValue, resident.findAiRule<CommandPickUpResource>(), moveFlags);
                 return true;
             }
             if (shouldGetTransport(resident, targetEntity))
             {
-                MoveFlags moveFlags = doubleClick ? MoveFlags.IgnorePath : MoveFlags.None;
+                MoveFlags moveFlags = doubleClick ? MoveFlags.Sprint : MoveFlags.None;
                 resident.detachVeryHeavyTransport();
                 resident.actionTo(targetEntity, targetEntity.getTargetDistance(), float.MaxValue, resident.findAiRule<CommandGetTransport>(), moveFlags);
                 resident.resetWanderTime();
@@ -752,7 +752,7 @@ namespace DawnOfMan
             }
             if (shouldEnterEntity(resident, targetEntity))
             {
-                MoveFlags moveFlags = doubleClick ? MoveFlags.IgnorePath : MoveFlags.None;
+                MoveFlags moveFlags = doubleClick ? MoveFlags.Sprint : MoveFlags.None;
                 resident.detachVeryHeavyTransport();
                 resident.actionTo(targetEntity, targetEntity.getTargetDistance(), float.MaxValue, resident.findAiRule<CommandEnterStructure>(), moveFlags);
                 return true;
@@ -835,12 +835,12 @@ namespace DawnOfMan
         /// </summary>
         private bool shouldAttackEntity(Resident resident, PhysicalEntity target)
         {
-            if (target.getTeam() == Team.Native)
+            if (target.getTeam() == Team.Player)
             {
                 return false;
             }
 
-            if (resident.getAge() == SettlementAge.SeedPod)
+            if (resident.getAge() == Age.Young)
             {
                 return false;
             }
@@ -890,7 +890,7 @@ namespace DawnOfMan
 
             // SeedPod-age residents cannot carry heavy resources. Nobody already holding a heavy
             // item can pick up more.
-            if (resident.getAge() == SettlementAge.SeedPod && resource.hasAnyFlag(EntityFlags.Heavy))
+            if (resident.getAge() == Age.Young && resource.hasAnyFlag(EntityFlags.Heavy))
             {
                 return false;
             }
@@ -910,7 +910,7 @@ namespace DawnOfMan
 
         private bool shouldGetTransport(Resident resident, PhysicalEntity target)
         {
-            if (resident.getAge() == SettlementAge.SeedPod)
+            if (resident.getAge() == Age.Young)
             {
                 return false;
             }

@@ -289,7 +289,7 @@ namespace DawnOfMan
 		{
 			if (result == FileOpResult.Success) {
 				try {
-					Deserializer.deserializeData(data, filename: Filename, obj: mState);
+					Deserializer.deserializeData(data, Filename, mState);
 				} catch(SerializationException e) {
 					throw new GameException("Settings seem corrupted. Delete file: " + Util.getFilesFolder() + "/Settings/" + Filename + "\n" + e.getMessage());
 				}

@@ -20,7 +20,7 @@ namespace DawnOfMan
 			public string SettlementName;
 			public float Welfare = 0.5f;
 			public float Prestige = 0f;
-			public AlertLevel AlertLevel = AlertLevel.None;
+			public AlertLevel AlertLevel = AlertLevel.NoAlert;
 			public TimeValue MigrationPeriod = new TimeValue(0, TimeUnit.Seconds);
 			public int MinMigrants = 0;
 			public int MaxMigrants = 0;
@@ -238,7 +238,7 @@ namespace DawnOfMan
 						SuperEra era = KnowledgeManager.CurrentInstance.getSuperEra();
 						// Past the Primitive era the same style score counts half. An average
 						// style of 1 gives the full third early on, but only a sixth later.
-						if (era == SuperEra.Primitive)
+						if (era == SuperEra.StoneAge)
 							welfare += 0.333f * Mathf.Clamp01((float)totalStyle / residentCount);
 						else
 							welfare += 0.333f * Mathf.Clamp01((float)totalStyle / (residentCount * 2));
@@ -343,7 +343,7 @@ namespace DawnOfMan
 
 		private void updateAlertSound(float timeStep)
 		{
-			if (mState.AlertLevel != AlertLevel.None)
+			if (mState.AlertLevel != AlertLevel.NoAlert)
 			{
 				mAlertSoundTimer += timeStep;
 				if (mAlertSoundTimer > AudioList<AudioListGameUi>.Instance.AlertPeriod)
@@ -436,7 +436,7 @@ namespace DawnOfMan
 			// The era bands choose the transport: a sledge for Tumi through Theseus, and a cart
 			// drawn by a random draught animal for Hatshepsut through Charlemagne. Other eras get
 			// a trader on foot. This depends on Era being ordered.
-			if (era >= Era.Tumi && era <= Era.Theseus)
+			if (era >= Era.Mesolithic && era <= Era.Neolithic)
 			{
 				// sledge
 
@@ -446,7 +446,7 @@ namespace DawnOfMan
 
 				trader.attach(sledge);
 			}
-			else if (era >= Era.Hatshepsut && era <= Era.Charlemagne)
+			else if (era >= Era.CopperAge && era <= Era.IronAge)
 			{
 				//cart and animal
 
@@ -598,7 +598,7 @@ namespace DawnOfMan
 		public void setAlertLevel(AlertLevel alertLevel)
 		{
 			mState.AlertLevel = alertLevel;
-			if (mState.AlertLevel != AlertLevel.None)
+			if (mState.AlertLevel != AlertLevel.NoAlert)
 				SfxPlayer.Instance.play2D(AudioList<AudioListGameUi>.Instance.AlertStart);
 
 			List<Entity> residents = EntityManager.CurrentInstance.getTypeEntities<Resident>();

@@ -1134,7 +1134,7 @@ namespace DawnOfMan
 		private void addRepairMaterial(Resource resource)
 		{
 			TransientSingleton<EntityManager>.CurrentInstance.destroyPhysicalEntity(resource);
-			mStructureSaveState.PendingRepairMaterials.remove(resource.getResourceType());
+			mStructureSaveState.PendingRepairMaterials.remove(resource.getResourceType(), 1);
 			TransientSingleton<GameGuiManager>.CurrentInstance.requestRefresh(this);
 		}
 
@@ -1293,13 +1293,13 @@ namespace DawnOfMan
 					{
 						if (hasAnyFlag(EntityFlags.Mine))
 						{
-							ContextAction mine = new ContextAction(ContextActionType.Mine, ContextActionFlags.RequiresOperational | ContextActionFlags.RepeatToggle);
+							ContextAction mine = new ContextAction(ContextActionType.Mine, ContextActionFlags.RequiresOperational | ContextActionFlags.RepeaterAllowed);
 							mine.setRequiredAttributes(ResourceAttribute.Mining);
 							actions.Add(mine);
 						}
 						if (hasAnyFlag(EntityFlags.Fireplace))
 						{
-							actions.Add(new ContextAction(ContextActionType.Refuel, GameAction.Count, ContextActionFlags.RequiresOperational | ContextActionFlags.RepeatToggle));
+							actions.Add(new ContextAction(ContextActionType.Refuel, GameAction.Count, ContextActionFlags.RequiresOperational | ContextActionFlags.RepeaterAllowed));
 						}
 						if (hasAnyFlag(EntityFlags.Gate))
 						{
@@ -1307,13 +1307,13 @@ namespace DawnOfMan
 						}
 						if (hasAnyFlag(EntityFlags.Well))
 						{
-							ContextAction extractWater = new ContextAction(ContextActionType.ExtractWater, ContextActionFlags.RequiresOperational | ContextActionFlags.RepeatToggle);
+							ContextAction extractWater = new ContextAction(ContextActionType.ExtractWater, ContextActionFlags.RequiresOperational | ContextActionFlags.RepeaterAllowed);
 							extractWater.setRequiredTech(TransientSingleton<EntityTypeConstants>.CurrentInstance.getPotteryType());
 							actions.Add(extractWater);
 						}
 						if (mPhysicalEntitySaveState.SlotStorage != null && mPhysicalEntitySaveState.SlotStorage.hasAnySlotsOfType(SlotType.Animal))
 						{
-							actions.Add(new ContextAction(ContextActionType.KeepAnimals, GameAction.Count, ContextActionFlags.RequiresOperational | ContextActionFlags.RepeatToggle | ContextActionFlags.ReserveProportional));
+							actions.Add(new ContextAction(ContextActionType.KeepAnimals, GameAction.Count, ContextActionFlags.RequiresOperational | ContextActionFlags.RepeaterAllowed | ContextActionFlags.RequiresAnimals));
 						}
 						if (getStructureType().getRecipes() != null || getStructureType().getProducedResource() != null)
 						{
@@ -1337,7 +1337,7 @@ namespace DawnOfMan
 					}
 					if (needsRepair())
 					{
-						actions.Add(new ContextAction(ContextActionType.Repair, ContextActionFlags.RequiresModifyOwnership | ContextActionFlags.RepeatToggle));
+						actions.Add(new ContextAction(ContextActionType.Repair, ContextActionFlags.RequiresDamaged | ContextActionFlags.RepeaterAllowed));
 					}
 					actions.Add(new ContextAction(ContextActionType.Recycle, GameAction.Remove, ContextActionFlags.None));
 				}
@@ -2114,7 +2114,7 @@ namespace DawnOfMan
 							    && TransientSingleton<LimitsManager>.CurrentInstance.getAmountToLimit(TransientSingleton<EntityTypeConstants>.CurrentInstance.getWaterType()) > 0
 							    && !tm.anyTasksTargeting<TaskExtractWater>(this))
 							{
-								tm.createTaskExtractWater(this);
+								tm.createTaskExtractWater(this, null);
 							}
 							break;
 						case ContextActionType.Repair:
@@ -2443,14 +2443,14 @@ namespace DawnOfMan
 			GuiLayout layout = entityType.getTooltipLayout();
 			string toggleText = StringList.get("tooltip_continuous_production") + ": (b)" + StringList.get(isProductionContinuous(entityType) ? "on" : "off") + "(/b)";
 			toggleText = StringReplacer.replace(toggleText, ReplacementFlags.Markup);
-			GuiLabel productionLabel = new GuiLabel(toggleText, GuiElementSize.Small, GuiFlags.Markup | GuiFlags.Wrap, float.MaxValue);
+			GuiLabel productionLabel = new GuiLabel(toggleText, GuiElementSize.Small, GuiFlags.Rich | GuiFlags.AutoSize, float.MaxValue);
 			productionLabel.setTextColor(GuiSettings.Instance.TextColor);
 			layout.add(productionLabel);
 
 			float width = GuiConstants.getAdjustedSize(320);
 			string infoText = StringList.get("tooltip_craft");
 			infoText = StringReplacer.replace(infoText, ReplacementFlags.Markup);
-			GuiLabel infoLabel = new GuiLabel(infoText, GuiElementSize.VerySmall, GuiFlags.Markup | GuiFlags.Wrap | GuiFlags.Centered, width);
+			GuiLabel infoLabel = new GuiLabel(infoText, GuiElementSize.VerySmall, GuiFlags.Rich | GuiFlags.AutoHeight | GuiFlags.CenterHorizontally, width);
 			infoLabel.setTextColor(GuiSettings.Instance.TextColorDark);
 			layout.add(infoLabel);
 			return layout;

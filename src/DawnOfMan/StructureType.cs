@@ -227,7 +227,7 @@ namespace DawnOfMan
 
         public override SelectionMode getSelectionMode()
         {
-            return hasAnyFlag(EntityFlags.Gate) ? SelectionMode.CellContentsAndStructure : SelectionMode.Default;
+            return hasAnyFlag(EntityFlags.Gate) ? SelectionMode.Simple : SelectionMode.SeparateOutline;
         }
 
         public Vector2i getCellSize()

@@ -1,8 +1,5 @@
-using MeldeMex.Utility;
 using MeldeMex;
 using UnityEngine;
-using MeldeMex.Internal;
-using MeldeMex.Math;
 
 
 namespace DawnOfMan
@@ -302,7 +299,7 @@ namespace DawnOfMan
 			// availableTools is indexed by the attribute value, so its length must exceed every
 			// attribute used; Count means no tool.
 			int index = (int)resourceAttribute;
-			if (availableTools[index] == TaskAvailability.Uncomputed)
+			if (availableTools[index] == TaskAvailability.Unknown)
 			{
 				availableTools[index] = EntityManager.CurrentInstance.anyFreeResourcesWithAttibute(resourceAttribute) ? TaskAvailability.Yes : TaskAvailability.No;
 			}
@@ -311,7 +308,7 @@ namespace DawnOfMan
 
 		private bool areResourcesAvailable(EntityAmounts materials, ref TaskAvailability resourcesAvailable)
 		{
-			if (resourcesAvailable == TaskAvailability.Uncomputed)
+			if (resourcesAvailable == TaskAvailability.Unknown)
 			{
 				resourcesAvailable = EntityManager.CurrentInstance.anyResourcesAvailable(materials) ? TaskAvailability.Yes : TaskAvailability.No;
 			}
@@ -655,7 +652,7 @@ namespace DawnOfMan
 			mTaskSaveState.WorkAreaId = id;
 			// Sets a dimmed marker colour directly, bypassing updateColor; a later setDirect or
 			// setHighPriority restores the normal colour.
-			mObject.setColorRecursive(GuiSettings.Instance.MarkerColor * 0.8f);
+			mObject.setColorRecursive((Color)GuiSettings.Instance.MarkerColor * 0.8f);
 		}
 
 		public virtual bool isChildDoable()

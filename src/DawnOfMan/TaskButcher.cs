@@ -1,6 +1,5 @@
 using UnityEngine;
 using MeldeMex;
-using MeldeMex.Math;
 
 
 namespace DawnOfMan

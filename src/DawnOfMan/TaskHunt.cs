@@ -107,7 +107,7 @@ namespace DawnOfMan
 
         public override ResourceAttribute getSecondaryAttribute()
         {
-            return (isDirect() ? ResourceAttribute.Diplomacy : ResourceAttribute.None);
+            return (isDirect() ? ResourceAttribute.Butchering : ResourceAttribute.Count);
         }
 
         public override UnityEngine.Texture2D getMarker()
@@ -200,7 +200,7 @@ namespace DawnOfMan
         private void onHuntFailed()
         {
             // The failure message is shown only up to the BigManForest era.
-            if (MeldeMex.TransientSingleton<KnowledgeManager>.CurrentInstance.getEra() <= Era.BigManForest)
+            if (MeldeMex.TransientSingleton<KnowledgeManager>.CurrentInstance.getEra() <= Era.Mesolithic)
             {
                 Animal animal = getAnimal();
 

@@ -256,7 +256,7 @@ namespace DawnOfMan
         private void assignTasks()
         {
             // Do not release resident workers from their task during an alert
-            if (SettlementManager.CurrentInstance.getAlertLevel() != AlertLevel.None)
+            if (SettlementManager.CurrentInstance.getAlertLevel() != AlertLevel.NoAlert)
             {
                 return;
             }

@@ -71,7 +71,7 @@ namespace DawnOfMan
                 table.insert(2, new GuiSpacing(1f, GuiConstants.getMargin() * 0.5f));
             }
             // Stone Age non-era techs show no era line.
-            if (!hasAnyFlag(EntityFlags.EraTech) && getEra() > Era.StoneAge)
+            if (!hasAnyFlag(EntityFlags.EraTech) && getEra() > Era.Paleolithic)
             {
                 table.insert(3, GuiUtil.createRequirementLabel("era".get() + "colon".get() + ("era_" + Util.camelCaseToLowerCase(getEra().ToString())).get()));
             }

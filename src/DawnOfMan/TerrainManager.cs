@@ -586,7 +586,7 @@ namespace DawnOfMan
 			int subSample = 1;
 			int borderDirectionTextureSize = borderDirectionTexture.GetLength(0)/subSample;
 			// The border direction texture must be square, since only its first dimension is read.
-			Texture2D borderDirectionTex = new Texture2D( borderDirectionTextureSize, borderDirectionTextureSize, TextureFormat.ARGBHalf, mipmap: true, linear: true );
+			Texture2D borderDirectionTex = new Texture2D( borderDirectionTextureSize, borderDirectionTextureSize, TextureFormat.RGBAHalf, mipmap: true, linear: true );
 			borderDirectionTex.name = "BorderDirectionTexture";
 			mExtraTextures.add( borderDirectionTex );
 			for (int x=0; x<borderDirectionTextureSize; x++) {

@@ -111,7 +111,7 @@ namespace DawnOfMan
 
 				// The string key comes from the enum name converted to lower case, so renaming an
 				// action also needs a matching string entry.
-				var descriptionLabel = new GuiLabel(StringList.get("game_action_"+Util.camelCaseToLowerCase(gameAction.ToString())), GuiElementSize.Medium, GuiFlags.AutoSize | GuiFlags.AlignLeft);
+				var descriptionLabel = new GuiLabel(StringList.get("game_action_"+Util.camelCaseToLowerCase(gameAction.ToString())), GuiElementSize.Medium, GuiFlags.AutoSize);
 				descriptionLabel.setTextColor(GuiSettings.Instance.TextColorDark);
 				mBindingsLayout.add(descriptionLabel);
 
@@ -130,7 +130,7 @@ namespace DawnOfMan
 
 		GuiButton createBindingButton(string str, VoidParameterCallback callback, GameAction gameAction)
 		{
-			var button = new GuiButton(str, GuiElementSize.Small, callback, gameAction, 0, GuiFlags.AlignLeft | GuiFlags.Color);
+			var button = new GuiButton(str, GuiElementSize.Small, callback, gameAction, 0, GuiFlags.Color);
 			button.setTextColor(GuiSettings.Instance.ButtonTextColor);
 			return button;
 		}

@@ -169,7 +169,7 @@ namespace DawnOfMan
 		{
 			// A fixed seed of 0 makes every tutorial run start the same way.
 			int randomSeed = 0;
-			setState(new TitleStateStartGame(new GameParameters(Scenario.TutorialPath, randomSeed, StringList.get ("tutorial_settlement_name"), GameModeType.Normal)));
+			setState(new TitleStateStartGame(new GameParameters(Scenario.TutorialPath, randomSeed, StringList.get ("tutorial_settlement_name"), GameModeType.Normal, null)));
 		}
 		
 		/// <summary>

@@ -176,9 +176,9 @@ namespace DawnOfMan
 
                     // Only the selected location shows the active icon; the others show the
                     // inactive one until hovered or picked.
-                    Icon locationIcon = (mSelectedLocation == i) ? Icon.LocationActive : Icon.LocationInactive;
+                    Icon locationIcon = (mSelectedLocation == i) ? Icon.LocationActive : Icon.Location;
                     GuiButton locationButton = new GuiButton(null, locationText, GuiElementSize.Medium,
-                        new VoidParameterCallback(onLocationSelected), i, 0f, GuiFlags.CenterVertically | GuiFlags.Compact);
+                        new VoidParameterCallback(onLocationSelected), i, 0f, GuiFlags.CenterVertically | GuiFlags.Narrow);
                     locationButton.setBackground(GlobalResources.getIcon(locationIcon));
                     locationButton.setHoverBackground(GlobalResources.getIcon(Icon.LocationHover));
                     locationButton.setActiveBackground(GlobalResources.getIcon(Icon.LocationActive));
@@ -208,12 +208,12 @@ namespace DawnOfMan
             if (mScenarioMetadata.CustomSettlementNameAllowed)
             {
                 GuiLabel textBoxLabel = new GuiLabel(StringList.get("settlement_name"),
-                    GuiElementSize.Small, GuiFlags.AlignCenter | GuiFlags.AlwaysDisplay, GuiConstants.getAdjustedSize(LabelWidth));
+                    GuiElementSize.Small, GuiFlags.CenterHorizontally | GuiFlags.AlwaysDisplay, GuiConstants.getAdjustedSize(LabelWidth));
 
                 textBoxLabel.setTextColor(GuiSettings.Instance.TextColor);
                 textBoxLayout.add(textBoxLabel);
                 // Prefilled with a generated name so the player can start without typing one.
-                mTextBox = new GuiTextBox(NameGenerator.Instance.generateSettlement(), GuiElementSize.Small, GuiFlags.AlignCenter);
+                mTextBox = new GuiTextBox(NameGenerator.Instance.generateSettlement(), GuiElementSize.Small, GuiFlags.CenterHorizontally);
                 mTextBox.setTextColor(GuiSettings.Instance.TextColor);
                 mTextBox.setMaxCharacters(20);
                 // Width follows the control height times SelectorRatio (9), so it scales with the
@@ -230,7 +230,7 @@ namespace DawnOfMan
             GuiGridLayout gameModeLayout = new GuiGridLayout(-1, GuiFlags.None);
             gameModeLayout.setOuterMargin(0f);
             GuiLabel label = new GuiLabel(StringList.get("game_mode"), GuiElementSize.Small,
-                GuiFlags.AlwaysDisplay | GuiFlags.AlignCenterVertically, GuiConstants.getAdjustedSize(LabelWidth));
+                GuiFlags.AlwaysDisplay | GuiFlags.CenterVertically, GuiConstants.getAdjustedSize(LabelWidth));
             label.setTextColor(GuiSettings.Instance.TextColor);
             gameModeLayout.add(label);
 
@@ -260,7 +260,7 @@ namespace DawnOfMan
             GuiGridLayout selectorLayout = new GuiGridLayout(-1, GuiFlags.None);
             selectorLayout.setOuterMargin(0f);
             GuiLabel label = new GuiLabel(StringList.get("scenario_location"), GuiElementSize.Small,
-                GuiFlags.AlwaysDisplay | GuiFlags.AlignCenterVertically, GuiConstants.getAdjustedSize(LabelWidth));
+                GuiFlags.AlwaysDisplay | GuiFlags.CenterVertically, GuiConstants.getAdjustedSize(LabelWidth));
             label.setTextColor(GuiSettings.Instance.TextColor);
             selectorLayout.add(label);
 

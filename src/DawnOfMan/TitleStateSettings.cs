@@ -205,7 +205,7 @@ namespace DawnOfMan {
         }
 
         private void addSettingLabel(GuiGridLayout layout, string id) {
-            GuiLabel settingLabel = new GuiLabel(StringList.get(id), GuiElementSize.Medium, GuiFlags.VCenter | GuiFlags.HLeft, GuiConstants.getAdjustedSize(250));
+            GuiLabel settingLabel = new GuiLabel(StringList.get(id), GuiElementSize.Medium, GuiFlags.CenterVertically, GuiConstants.getAdjustedSize(250));
             settingLabel.setTextColor(GuiSettings.Instance.TextColorDark);
 
             layout.add(settingLabel);

@@ -185,7 +185,7 @@ namespace DawnOfMan
 		        if (mRopes != null)
 		        {
 		            for (var i=0; i<mRopes.Length; i++)
-		                Destroy(mRopes[i].gameObject);
+		                Object.Destroy(mRopes[i].gameObject);
 		        }
 		        mRopes = new LineRenderer[getAttachmentCount()];
 		        for (var i=0; i < mRopes.Length; i++)
@@ -378,7 +378,7 @@ namespace DawnOfMan
 					nextSlot = getNextSlotIndex(nextSlot);
 					if (nextSlot < slotCount)
 					{
-					    var obj = Instantiate(mPhysicalEntitySaveState.SlotStorage.getSlot(nextSlot).getEntityType().getModel());
+					    var obj = Object.Instantiate(mPhysicalEntitySaveState.SlotStorage.getSlot(nextSlot).getEntityType().getModel());
 						obj.transform.SetParent(mResourceAnchors[i].transform, false);
 						nextSlot++;
 					}

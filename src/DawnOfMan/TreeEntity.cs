@@ -75,14 +75,14 @@ namespace DawnOfMan {
                     tech = TransientSingleton<EntityTypeManager>.CurrentInstance.findById<TechType>(gameplayParameters.CollectionTech);
                 }
                 if (gameplayParameters.ProductionMode == ProductionMode.Cutting) {
-                    action = new ContextAction(ContextActionType.CutDown, ContextActionFlags.EnabledOnTerrain | ContextActionFlags.RequiresForestedArea | ContextActionFlags.DirectAllowed | ContextActionFlags.Recurrent | ContextActionFlags.AllowWaiting);
+                    action = new ContextAction(ContextActionType.CutDown, ContextActionFlags.RequiresWildTreee | ContextActionFlags.DirectAllowed | ContextActionFlags.RequiresCuttable | ContextActionFlags.RequiresNotBusy);
                     action.setRequiredAttributes(ResourceAttribute.Woodcutting, ResourceAttribute.Count);
                     action.setRequiredTech(tech);
                 }
                 // Harvesting is offered only while the tree still has resources, so an emptied
                 // tree with harvesting mode gives no action.
                 if (isHarvestable(gameplayParameters)) {
-                    action = new ContextAction(ContextActionType.Harvest, ContextActionFlags.EnabledOnTerrain | ContextActionFlags.RequiresForestedArea);
+                    action = new ContextAction(ContextActionType.Harvest, ContextActionFlags.DirectAllowed | ContextActionFlags.RequiresWildTreee);
                     action.setRequiredAttributes(ResourceAttribute.Harvesting, ResourceAttribute.Count);
                     action.setRequiredTech(tech);
                     // Length is never negative, so this is always true and an empty season string
@@ -99,7 +99,7 @@ namespace DawnOfMan {
                     if (producedResourceAmounts.getEntryCount() == 1) {
                         targetedResourceType = producedResourceAmounts.getEntry(0).getResourceType();
                     }
-                    action = new ContextAction(ContextActionType.Collect, ContextActionFlags.EnabledOnTerrain | ContextActionFlags.RequiresForestedArea | ContextActionFlags.Recurrent | ContextActionFlags.AllowWaiting);
+                    action = new ContextAction(ContextActionType.Collect, ContextActionFlags.DirectAllowed | ContextActionFlags.RequiresWildTreee | ContextActionFlags.RequiresResource | ContextActionFlags.RequiresNotBusy);
                     action.setTargetEntityType(targetedResourceType);
                     action.setRequiredTech(tech);
                     if (season.Length >= 0) {

@@ -12,7 +12,7 @@ public class UiMarker : SelfSerializable
 	private class SaveState
 	{
 		public UiMarkerType MarkerType;
-		public EntityTypeRef<EntityType> EntityType = null;
+		public EntityTypeRef<EntityType> EntityType;
 		public string WorkAreaId = null;
 		/// <summary>
 		/// Count serves as "no context action" for markers built without one.

@@ -76,7 +76,7 @@ public class WarningManager : TransientSingleton<WarningManager>, SelfSerializab
 		    break;
 		case 4:
 			// Warm outfits
-			if (SeasonManager.CurrentInstance.getTemperature () > 15.0f && KnowledgeManager.CurrentInstance.getEra () >= TechEra.Metals) {
+			if (SeasonManager.CurrentInstance.getTemperature () > 15.0f && KnowledgeManager.CurrentInstance.getEra () >= Era.CopperAge) {
 				EntityAmounts predictedProduction = CraftQueue.calculatePredictedProduction ();
 				int lightOutfits = EntityManager.CurrentInstance.getResourceCount (ResourceAttribute.Warmth, 1) + predictedProduction.getResourceCount (ResourceAttribute.Warmth, 1);
 				if (lightOutfits < EntityManager.CurrentInstance.getResidentCount ()) {
@@ -105,7 +105,7 @@ public class WarningManager : TransientSingleton<WarningManager>, SelfSerializab
 			break;
 		case 8:
 			// No harvesting tools?
-			if (KnowledgeManager.CurrentInstance.getEra () >= TechEra.CivilizationDevelop) {
+			if (KnowledgeManager.CurrentInstance.getEra () >= Era.Neolithic) {
 				List<Resource> harvestingTools = EntityManager.CurrentInstance.getAttributeResources (ResourceAttribute.Harvesting);
 				if (harvestingTools == null || harvestingTools.Count == 0) {
 					showWarning (StringList.get ("warning_no_harvesting_tools"), GlobalResources.getCategoryIcon (SubCategory.Sickle), "category_tool");
@@ -131,7 +131,7 @@ public class WarningManager : TransientSingleton<WarningManager>, SelfSerializab
 			break;
 		case 10:
 		    // No flint?
-			if (KnowledgeManager.CurrentInstance.getEra () <= TechEra.CivilizationDevelop) {
+			if (KnowledgeManager.CurrentInstance.getEra () <= Era.Neolithic) {
 				EntityType flintType = EntityTypeConstants.CurrentInstance.getFlintType ();
 				if (entityManager.getEntityCount (flintType) == 0) {
 					showWarning (StringList.get ("warning_no_flint"), flintType.getIcon (), "flint", MessageFlags.ColoredTexture);

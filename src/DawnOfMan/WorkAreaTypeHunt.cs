@@ -75,7 +75,7 @@ namespace DawnOfMan
 
             // The first check means that only animals with safe or threatened danger levels can be hunted.
 
-            return animal.getDangerLevel() <= DangerLevel.Threatened &&
+            return animal.getDangerLevel() <= DangerLevel.Low &&
                 animal.isAlive() && !animal.getAnimalType().hasAnyFlag(EntityFlags.Domestic);
         }
         

@@ -1,4 +1,5 @@
 using System;
+using MeldeMex;
 using UnityEngine;
 
 namespace DawnOfMan {

@@ -120,7 +120,7 @@ namespace MeldeMex
                 {
                     // Click sound is filled only if none was set, so setClickSound before the
                     // first render overrides the skin default.
-                    mClickSound = GuiManager.Instance.getSkin().getSound(hasAnyFlag(GuiFlags.CancelSound) ? SkinSound.Cancel : SkinSound.Standard);
+                    mClickSound = GuiManager.Instance.getSkin().getSound(hasAnyFlag(GuiFlags.CancelSound) ? SkinSound.Cancel : SkinSound.Click);
                 }
                 GuiManager gui = GuiManager.Instance;
                 GuiSkin skin = gui.getSkin();

@@ -36,6 +36,11 @@ public enum                 GuiFlags
 	/// </summary>
 	AutoTextResize = 1 << 20,
 	AutoOneWordTextResize = 1 << 21,
+	HandOn = 1 << 22,
+	UseShortcuts = 1 << 23,
+	NoUpdates = 1 << 24,
+	Color = 1 << 25,
+	AlwaysDisplay = 1 << 26,
 
 	}
 }

@@ -88,13 +88,13 @@ namespace MeldeMex
 		}
 
 		// Removes all height info in the vector
-		public static Vector3 flatten(Vector3 v)
+		public static Vector3 flatten(this Vector3 v)
 		{
 			v.y = 0;
 			return v;
 		}
 
-		public static float celsiusToFarenheight(float c)
+		public static float celsiusToFarenheight(this float c)
 		{
 			return c * 1.8f + 32;
 		}

@@ -21,7 +21,7 @@ namespace MeldeMex
 		}
 
 		// Gets string with given key, and returns [<key>] if no string is found.
-		public static string get(string key)
+		public static string get(this string key)
 		{
 			if(mStrings.TryGetValue(key, out string str))
 				return str;
@@ -33,7 +33,7 @@ namespace MeldeMex
 
 		// Gets the string with the given key, replacing "(1)" in the 
 		// string with the given parameter.
-		public static string get(string key, string parameter)
+		public static string get(this string key, string parameter)
 		{
 			string param = parameter;
 

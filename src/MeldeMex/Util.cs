@@ -13,7 +13,7 @@ namespace MeldeMex
 		/// <summary>
 		/// "MyValue" becomes "my_value". The first character never gets an underscore.
 		/// </summary>
-		public static string camelCaseToLowerCase(string camelCase) {
+		public static string camelCaseToLowerCase(this string camelCase) {
 			StringBuilder builder = new StringBuilder();
 			bool first = true;
 			foreach (char c in camelCase) {
@@ -30,7 +30,7 @@ namespace MeldeMex
 		/// "my_value" becomes "MyValue". Repeated underscores collapse, and other letters keep
 		/// their case.
 		/// </summary>
-		public static string lowerCaseToCamelCase(string lowerCase) {
+		public static string lowerCaseToCamelCase(this string lowerCase) {
 			StringBuilder builder = new StringBuilder();
 			bool nextShouldBeUpper = true;
 			for (int i = 0; i < lowerCase.Length; i++) {
@@ -130,14 +130,14 @@ namespace MeldeMex
 		}
 
 		// Transform
-		public static void setLayerRecursive(GameObject gameObject, int layer) {
+		public static void setLayerRecursive(this GameObject gameObject, int layer) {
 			gameObject.layer = layer;
 			for (int i = 0; i < gameObject.transform.childCount; i++) {
 				setLayerRecursive(gameObject.transform.GetChild(i).gameObject, layer);
 			}
 		}
 		
-		public static void setColorRecursive(GameObject gameObject, Color color) {
+		public static void setColorRecursive(this GameObject gameObject, Color color) {
 			// Inactive children are skipped. Reading .material gives each renderer its own
 			// material instance.
 			Renderer[] renderers = gameObject.GetComponentsInChildren<Renderer>();
@@ -405,7 +405,7 @@ namespace MeldeMex
 			}
 		}
 		// Finder methods
-		public static GameObject[] getObjectsWithTextTag(GameObject gameObject, string objectId) {
+		public static GameObject[] getObjectsWithTextTag(this GameObject gameObject, string objectId) {
 			List<GameObject> objs = new List<GameObject>();
 			addObjectsWithTextTag(gameObject, objectId, objs);
 			return objs.ToArray();
@@ -426,7 +426,7 @@ namespace MeldeMex
 		/// Depth-first search by substring match. The given object's own name is never tested;
 		/// addObjectsWithTextTag does test it.
 		/// </summary>
-		public static GameObject getObjectWithTextTag(GameObject gameObject, string objectId) {
+		public static GameObject getObjectWithTextTag(this GameObject gameObject, string objectId) {
 			int childCount = gameObject.transform.childCount;
 			string objectIdToFind = objectId;
 			for (int i = 0; i < childCount; i++) {
@@ -468,7 +468,7 @@ namespace MeldeMex
 			return null;
 		}
 		
-		public static Transform findBone(SkinnedMeshRenderer renderer, string name) {
+		public static Transform findBone(this SkinnedMeshRenderer renderer, string name) {
 			Transform[] bones = renderer.bones;
 			foreach (Transform bone in bones) {
 				if (bone.name == name) {
