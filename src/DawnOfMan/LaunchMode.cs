@@ -1,13 +1,12 @@
 namespace DawnOfMan
 {
 /// <summary>
-/// How a game starts: a new game, a saved game, or a scenario that comes with a save (.sav
-/// beside its .scn).
+/// How a session starts: loading a save, a new game, or a new save scenario.
 /// </summary>
-public enum LaunchMode
+public enum                     LaunchMode
 	{
-	NewGame,
 	LoadGame,
+	NewGame,
 	NewSaveScenario
 	};
 }

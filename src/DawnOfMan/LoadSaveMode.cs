@@ -1,9 +1,9 @@
 namespace DawnOfMan
 {
 /// <summary>
-/// What the load/save panel is for: picking a save to load or a file to save to.
+/// Whether the load/save screen is loading or saving.
 /// </summary>
-public enum LoadSaveMode
+public enum                 LoadSaveMode
 	{
 	Load,
 	Save
