@@ -563,7 +563,7 @@ namespace DawnOfMan
 			
 			Vector3 terrainSize = mTerrainParameters.Main.getTerrainSize();
 
-			GameObject waterPlane = GameObject.CreatePrimitive(PrimitiveType.Plane);
+			GameObject waterPlane = GameObject.CreatePrimitive(PrimitiveType.Quad);
 			waterPlane.name = "WaterPlane";
 			waterPlane.transform.localScale = new Vector3( terrainSize.x * 1f, terrainSize.z * 1f, 1 );
 			waterPlane.transform.forward = MeldeMex.Constants.Vector3Down;

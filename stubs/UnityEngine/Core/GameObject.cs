@@ -53,9 +53,23 @@ namespace UnityEngine
 			return c;
 		}
 
+		// as a prefab's component comes from the engine's serializer: its public arrays, lists and serializable objects are never null
 		T placeholderComponent<T>()
 		{
-			return mPlaceholder && typeof(Component).IsAssignableFrom(typeof(T)) ? (T)(object)addComponent(typeof(T)) : default(T);
+			if (!mPlaceholder || !typeof(Component).IsAssignableFrom(typeof(T))) return default(T);
+			return (T)(object)serialized(addComponent(typeof(T)));
+		}
+
+		internal static object serialized(object c)
+		{
+			foreach (System.Reflection.FieldInfo f in c.GetType().GetFields())
+			{
+				Type t = f.FieldType;
+				if (f.IsStatic || f.IsInitOnly || f.GetValue(c) != null || t == typeof(string) || typeof(Object).IsAssignableFrom(t)) continue;
+				if (t.IsArray) f.SetValue(c, Array.CreateInstance(t.GetElementType(), 0));
+				else if (t.IsClass && t.IsDefined(typeof(SerializableAttribute), false) && t.GetConstructor(Type.EmptyTypes) != null) f.SetValue(c, Activator.CreateInstance(t));
+			}
+			return c;
 		}
 
 		public T GetComponent<T>()
@@ -118,6 +132,7 @@ namespace UnityEngine
 			go.AddComponent<MeshRenderer>();
 			if (type == PrimitiveType.Cube) go.AddComponent<BoxCollider>();
 			else if (type == PrimitiveType.Sphere) go.AddComponent<SphereCollider>();
+			else if (type == PrimitiveType.Quad) go.AddComponent<MeshCollider>();
 			return go;
 		}
 

@@ -7,7 +7,7 @@ namespace UnityEngine
 	{
 		Sphere = 0,
 		Cube = 3,
-		Plane = 4,
+		Quad = 5
 	}
 
 	public static class ScreenCapture

@@ -26,18 +26,19 @@ namespace UnityEngine
 		public static T Load<T>(string path) where T : Object { return (T)load(path, typeof(T)); }
 
 		// a text asset, or a blank placeholder (a prefab placeholder adds any component asked of it)
-		static Object load(string path, Type type)
+		internal static Object load(string path, Type type)
 		{
 			string key = type.FullName + ":" + path;
 			if (sLoaded.TryGetValue(key, out Object loaded)) return loaded;
-			string file = type.IsAssignableFrom(typeof(TextAsset)) ? find(path) : null;
-			if (file != null) loaded = TextAsset.read(file);
+			string file = type.IsAssignableFrom(typeof(TextAsset)) || type == typeof(GameObject) ? find(path) : null;
+			if (file != null && type == typeof(GameObject)) loaded = Prefab.read(path, TextAsset.read(file));
+			else if (file != null) loaded = TextAsset.read(file);
 			else if (type == typeof(GameObject)) loaded = new GameObject { mAsset = true, mPlaceholder = true };
 			// the placeholder art has one clip of each animation: numbered variants ("walk_01") are missing
 			else if (type == typeof(AnimationClip) && System.Text.RegularExpressions.Regex.IsMatch(path, "_[0-9]+$")) return null;
 			else if (type != typeof(Object) && type != typeof(TextAsset)) loaded = (Object)create(type);
 			if (loaded == null) return null;
-			if (file == null) loaded.name = path.Substring(path.LastIndexOf('/') + 1);
+			if (file == null || loaded is GameObject) loaded.name = path.Substring(path.LastIndexOf('/') + 1);
 			sLoaded[key] = loaded;
 			return loaded;
 		}

@@ -8,14 +8,14 @@ namespace UnityEngine
 		public float m02, m12, m22, m32;
 		public float m03, m13, m23, m33;
 
-		public float this[int row, int column]
+		private float this[int row, int column]
 		{
 			get { return this[row + column * 4]; }
 			set { this[row + column * 4] = value; }
 		}
 
 		// column-major index, as Unity's
-		public float this[int index]
+		private float this[int index]
 		{
 			get
 			{

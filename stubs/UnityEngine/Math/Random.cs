@@ -27,12 +27,5 @@ namespace UnityEngine
 		public static float value { get { return (next() & 0x7FFFFF) / 8388607f; } }
 
 		public static float Range(float min, float max) { return min + (max - min) * value; }
-
-		public static int Range(int min, int max)
-		{
-			if (min < max) return min + (int)(next() % (uint)(max - min));
-			if (min > max) return min - (int)(next() % (uint)(min - max));
-			return min;
-		}
 	}
 }

@@ -13,7 +13,7 @@ namespace UnityEngine
 			return Raycast(new Ray(origin, direction), out hitInfo, maxDistance, layerMask);
 		}
 
-		// the nearest hit among the enabled colliders in the scene whose layer is in the mask
+		// the nearest hit among the active colliders in the scene whose layer is in the mask
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
 		{
 			hitInfo = new RaycastHit();
@@ -42,12 +42,10 @@ namespace UnityEngine
 		public Collider collider { get; internal set; }
 	}
 
-	public class Collider : Component
+	public partial class Collider : Component
 	{
 		// every collider made; destroyed ones are dropped when a ray is cast
 		private static readonly List<Collider> sColliders = new List<Collider>();
-
-		public bool enabled = true;
 
 		public Collider() { sColliders.Add(this); }
 
@@ -61,7 +59,7 @@ namespace UnityEngine
 		internal static List<Collider> live()
 		{
 			sColliders.RemoveAll(c => c.mDestroyed);
-			return sColliders.FindAll(c => c.enabled && c.gameObject.activeInHierarchy && c.gameObject.inScene);
+			return sColliders.FindAll(c => c.gameObject.activeInHierarchy && c.gameObject.inScene);
 		}
 
 		// the distance along the ray to the first surface point within maxDistance
@@ -78,8 +76,25 @@ namespace UnityEngine
 		public Vector3 center;
 		public Vector3 size = Vector3.one;
 
-		// the box in its transform's space: the local ray keeps the world parameter t
 		internal override bool raycast(Ray ray, float maxDistance, out float distance, out Vector3 normal)
+		{
+			return raycastBox(center, size, ray, maxDistance, out distance, out normal);
+		}
+	}
+
+	// a primitive's mesh: a quad's flat unit square (local x and y) is hit as a box of no depth
+	public class MeshCollider : Collider
+	{
+		internal override bool raycast(Ray ray, float maxDistance, out float distance, out Vector3 normal)
+		{
+			return raycastBox(Vector3.zero, new Vector3(1f, 1f, 0f), ray, maxDistance, out distance, out normal);
+		}
+	}
+
+	public partial class Collider
+	{
+		// the box in the transform's space: the local ray keeps the world parameter t
+		internal bool raycastBox(Vector3 center, Vector3 size, Ray ray, float maxDistance, out float distance, out Vector3 normal)
 		{
 			Vector3 o = transform.InverseTransformPoint(ray.origin), d = transform.InverseTransformVector(ray.direction);
 			float exit;

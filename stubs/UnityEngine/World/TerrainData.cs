@@ -158,7 +158,6 @@ namespace UnityEngine
 	public sealed class TreePrototype
 	{
 		public GameObject prefab;
-		public float bendFactor;
 	}
 
 	public enum DetailRenderMode { GrassBillboard, VertexLit, Grass }

@@ -1,0 +1,75 @@
+// Stand-in for the Unity engine (UnityEngine): prefab data; a prefab whose settings a job needs is
+// a text asset at its Resources path, read into the placeholder's components as the engine's
+// serializer would. The format is this stand-in's own:
+//   <prefab><ComponentType Field="value"><ListField><item Field="value"/></ListField></ComponentType></prefab>
+// A field is set from the attribute or child element of its name; numbers, strings and enums from
+// text; vectors and colours from comma-separated numbers; assets from their Resources path; arrays
+// and lists from the child elements. Fields left out keep their defaults.
+using System;
+using System.Collections;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Xml;
+
+namespace UnityEngine
+{
+	internal static class Prefab
+	{
+		internal static GameObject read(string path, TextAsset text)
+		{
+			GameObject go = new GameObject { mAsset = true, mPlaceholder = true };
+			XmlDocument document = new XmlDocument();
+			document.LoadXml(text.text);
+			foreach (XmlElement element in document.DocumentElement.ChildNodes.OfType<XmlElement>())
+			{
+				Type type = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetTypes())
+					.FirstOrDefault(t => t.Name == element.Name && typeof(Component).IsAssignableFrom(t));
+				if (type == null) throw new Exception("Prefab " + path + ": no component type " + element.Name);
+				GameObject.serialized(fill(go.addComponent(type), element));
+			}
+			return go;
+		}
+
+		static object fill(object target, XmlElement element)
+		{
+			foreach (FieldInfo field in target.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
+			{
+				XmlNode node = (XmlNode)element.Attributes[field.Name] ?? element[field.Name];
+				if (node != null) field.SetValue(target, value(field.FieldType, node, field.GetValue(target)));
+			}
+			return target;
+		}
+
+		static object value(Type type, XmlNode node, object current)
+		{
+			string text = node.InnerText.Trim();
+			if (type == typeof(string)) return node.InnerText;
+			if (type.IsEnum) return Enum.Parse(type, text);
+			if (type.IsPrimitive) return Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
+			if (typeof(Object).IsAssignableFrom(type)) return text.Length == 0 ? null : Resources.load(text, type);
+			XmlElement[] items = node.ChildNodes.OfType<XmlElement>().ToArray();
+			if (type.IsArray)
+			{
+				Array array = Array.CreateInstance(type.GetElementType(), items.Length);
+				for (int i = 0; i < items.Length; i++) array.SetValue(value(type.GetElementType(), items[i], null), i);
+				return array;
+			}
+			if (typeof(IList).IsAssignableFrom(type))
+			{
+				IList list = (IList)Activator.CreateInstance(type);
+				foreach (XmlElement item in items) list.Add(value(type.GetGenericArguments()[0], item, null));
+				return list;
+			}
+			FieldInfo[] fields = type.GetFields(BindingFlags.Public | BindingFlags.Instance);
+			object result = current ?? Activator.CreateInstance(type);
+			if (type.IsValueType && text.Length > 0 && fields.All(f => f.FieldType.IsPrimitive))
+			{
+				string[] parts = text.Split(',');
+				for (int i = 0; i < parts.Length && i < fields.Length; i++) fields[i].SetValue(result, Convert.ChangeType(parts[i].Trim(), fields[i].FieldType, CultureInfo.InvariantCulture));
+				return result;
+			}
+			return fill(result, (XmlElement)node);
+		}
+	}
+}

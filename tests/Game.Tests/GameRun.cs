@@ -1,0 +1,110 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using DawnOfMan;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	// Runs the game as the host does: the scene's one object with GameBehaviour, driven frame by
+	// frame on the engine stand-in's loop, with keys and clicks fed in.
+	public static class GameRun
+	{
+		public static string DataFolder;
+		private static bool mRunning;
+
+		// Starts the program anew on a new, empty data folder.
+		public static void start()
+		{
+			DataFolder = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+			restart();
+		}
+
+		// Ends the running program and starts it again on the same data folder (the next start).
+		public static void restart()
+		{
+			if(mRunning)
+			{
+				Engine.quit();
+			}
+			mRunning = true;
+			Engine.reset();
+			resetStatics();
+			Directory.CreateDirectory(DataFolder);
+			Application.persistentDataPath = DataFolder;
+			Environment.SetEnvironmentVariable("HOME", DataFolder);
+			new GameObject("Game").AddComponent<GameBehaviour>();
+		}
+
+		// The game keeps its singletons in static fields: a new start begins without them.
+		private static void resetStatics()
+		{
+			Assembly game = typeof(GameBehaviour).Assembly;
+			foreach(Type type in game.GetTypes().Where(t => !t.ContainsGenericParameters))
+			{
+				for(Type t = type; t != null && t.Assembly == game; t = t.BaseType)
+				{
+					foreach(FieldInfo field in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+					{
+						if(!field.IsInitOnly && !field.IsLiteral && field.FieldType.IsClass && field.FieldType.Assembly == game)
+						{
+							field.SetValue(null, null);
+						}
+					}
+				}
+			}
+		}
+
+		public static void frames(int count)
+		{
+			Engine.runFrames(count);
+		}
+
+		// Runs frames until the condition holds; fails the test when it doesn't within the limit.
+		public static void until(Func<bool> condition, int maxFrames = 3000, string what = "condition")
+		{
+			for(int i = 0; i < maxFrames; i++)
+			{
+				if(condition())
+				{
+					return;
+				}
+				Engine.runFrame();
+			}
+			Assert.Fail(what + " not reached in " + maxFrames + " frames; screen:\n" + screen());
+		}
+
+		public static bool shows(string text)
+		{
+			return GUI.Recorded.Any(r => r.Text != null && r.Text.Contains(text));
+		}
+
+		// Clicks the centre of the control drawn last frame whose text holds the given text.
+		public static void click(string text)
+		{
+			GUIRecord record = GUI.Recorded.LastOrDefault(r => r.Kind == "Button" && r.Text != null && r.Text.Contains(text))
+				?? GUI.Recorded.LastOrDefault(r => r.Text != null && r.Text.Contains(text));
+			Assert.True(record != null, "nothing drawn holds \"" + text + "\"; screen:\n" + screen());
+			Engine.click(record.Rect.center.x, record.Rect.center.y);
+			Engine.runFrames(3);
+		}
+
+		public static void key(KeyCode key)
+		{
+			Engine.pressKey(key);
+			Engine.runFrames(3);
+		}
+
+		public static string screen()
+		{
+			return string.Join("\n", GUI.Recorded.Select(r => r.ToString()));
+		}
+
+		public static string state()
+		{
+			return MeldeMex.Singleton<GameManager>.Instance.getCurrentGameStateId();
+		}
+	}
+}
