@@ -21,7 +21,7 @@ namespace Host
 			Application.persistentDataPath = Path.GetFullPath(args.Length > 1 ? args[1] : "data");
 			Directory.CreateDirectory(Application.persistentDataPath);
 			// The game keeps its profile, settings and saves in the user's documents folder: here, the data folder.
-			Environment.SetEnvironmentVariable("HOME", Application.persistentDataPath);
+			Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", Application.persistentDataPath);
 			Screen.SetResolution(1280, 720, true);
 
 			new GameObject("Game").AddComponent<GameBehaviour>();

@@ -97,10 +97,10 @@ namespace DawnOfMan
 				mModels[i] = mVariants[i].getModel();
 			}
 
+			Deserializer.deserializePath( path, mState, new DeserializerState() );
+
 			if (Array.IndexOf(ValidRotationAngles, mState.RotationAngle) == -1)
 				throw new GameException("Invalid rotation anngle in " + getId() + ": " + mState.RotationAngle);
-
-			Deserializer.deserializePath( path, mState, new DeserializerState() );
 		}
 
 		public float getBuildTime()

@@ -43,7 +43,6 @@ namespace DawnOfMan
 
 		public ExtraQualitySettings getCurrent()
 		{
-			// Requires one entry per Unity quality level; a missing entry throws out of range.
 			return Settings[QualitySettings.GetQualityLevel()];
 		}
 	}

@@ -81,7 +81,7 @@ namespace DawnOfMan
             mState.DecayTime = new TimeValue(0, TimeUnit.Seconds);
             if (hasAnyFlag(EntityFlags.RawEdible))
             {
-                mState.DecayTime = GameplayConstants.DefaultFoodDecayTime;
+                mState.DecayTime = GameplayConstants.DefaultRawFoodDecayTime;
             }
             else if (hasAnyFlag(EntityFlags.Food))
             {

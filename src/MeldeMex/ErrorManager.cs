@@ -48,8 +48,8 @@ namespace MeldeMex
 		// Shows the given warning, or something equivalent.
 		public static void visualWarning(string message, float time = 120.0f)
 		{
-			// This always throws, so any warning passed here is turned into an error.
-			throw new Exception(message);
+			Debug.LogWarning(message);
+			setToastMessage(message);
 		}
 
 		// Updates the error reading

@@ -34,7 +34,7 @@ namespace Game.Tests
 			resetStatics();
 			Directory.CreateDirectory(DataFolder);
 			Application.persistentDataPath = DataFolder;
-			Environment.SetEnvironmentVariable("HOME", DataFolder);
+			Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", DataFolder);
 			new GameObject("Game").AddComponent<GameBehaviour>();
 		}
 

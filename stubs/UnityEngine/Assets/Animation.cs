@@ -10,7 +10,8 @@ namespace UnityEngine
 	public sealed class AnimationClip : Object
 	{
 		public float length { get; internal set; }
-		public bool legacy { get; set; }
+		// the placeholder stands for the game's clips, which are imported as legacy ones
+		public bool legacy { get; set; } = true;
 	}
 
 	public sealed class AnimationState

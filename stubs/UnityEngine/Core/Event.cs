@@ -8,8 +8,9 @@ namespace UnityEngine
 		public EventType type;
 		public KeyCode keyCode;
 		public char character;
-		// GUI coordinates (origin top-left)
-		public Vector2 mousePosition;
+		// GUI coordinates (origin top-left), local to the group or scroll view being drawn
+		Vector2 mScreenMouse;
+		public Vector2 mousePosition { get { return mScreenMouse - GUI.origin; } set { mScreenMouse = value + GUI.origin; } }
 		public int button;
 		public bool shift;
 		public bool control;

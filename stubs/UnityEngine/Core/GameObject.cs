@@ -60,14 +60,21 @@ namespace UnityEngine
 			return (T)(object)serialized(addComponent(typeof(T)));
 		}
 
-		internal static object serialized(object c)
+		// at every depth, down to the engine serializer's limit of 7
+		internal static object serialized(object c, int depth = 0)
 		{
 			foreach (System.Reflection.FieldInfo f in c.GetType().GetFields())
 			{
 				Type t = f.FieldType;
-				if (f.IsStatic || f.IsInitOnly || f.GetValue(c) != null || t == typeof(string) || typeof(Object).IsAssignableFrom(t)) continue;
-				if (t.IsArray) f.SetValue(c, Array.CreateInstance(t.GetElementType(), 0));
-				else if (t.IsClass && t.IsDefined(typeof(SerializableAttribute), false) && t.GetConstructor(Type.EmptyTypes) != null) f.SetValue(c, Activator.CreateInstance(t));
+				if (f.IsStatic || f.IsInitOnly || t == typeof(string) || typeof(Object).IsAssignableFrom(t) || depth > 6) continue;
+				if (f.GetValue(c) == null && t.IsArray) f.SetValue(c, Array.CreateInstance(t.GetElementType(), 0));
+				else if (f.GetValue(c) == null && t.IsClass && t.IsDefined(typeof(SerializableAttribute), false) && t.GetConstructor(Type.EmptyTypes) != null) f.SetValue(c, Activator.CreateInstance(t));
+				if (f.GetValue(c) is System.Collections.IEnumerable items && !(items is string))
+				{
+					foreach (object item in items)
+						if (item != null && !(item is Object) && item.GetType().IsClass && item.GetType().IsDefined(typeof(SerializableAttribute), false)) serialized(item, depth + 1);
+				}
+				else if (t.IsClass && t.IsDefined(typeof(SerializableAttribute), false) && f.GetValue(c) != null) serialized(f.GetValue(c), depth + 1);
 			}
 			return c;
 		}

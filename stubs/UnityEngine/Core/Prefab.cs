@@ -4,7 +4,8 @@
 //   <prefab><ComponentType Field="value"><ListField><item Field="value"/></ListField></ComponentType></prefab>
 // A field is set from the attribute or child element of its name; numbers, strings and enums from
 // text; vectors and colours from comma-separated numbers; assets from their Resources path; arrays
-// and lists from the child elements. Fields left out keep their defaults.
+// and lists from the child elements (an asset in a field of type Object says its type in a "type"
+// attribute). Fields left out keep their defaults.
 using System;
 using System.Collections;
 using System.Globalization;
@@ -47,6 +48,8 @@ namespace UnityEngine
 			if (type == typeof(string)) return node.InnerText;
 			if (type.IsEnum) return Enum.Parse(type, text);
 			if (type.IsPrimitive) return Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
+			// a field of type Object names the asset's own type: <Asset type="Texture2D">path</Asset>
+			if (type == typeof(Object) && node is XmlElement typed && typed.HasAttribute("type")) type = type.Assembly.GetType("UnityEngine." + typed.GetAttribute("type"));
 			if (typeof(Object).IsAssignableFrom(type)) return text.Length == 0 ? null : Resources.load(text, type);
 			XmlElement[] items = node.ChildNodes.OfType<XmlElement>().ToArray();
 			if (type.IsArray)

@@ -33,9 +33,9 @@ namespace UnityEngine
 			string file = type.IsAssignableFrom(typeof(TextAsset)) || type == typeof(GameObject) ? find(path) : null;
 			if (file != null && type == typeof(GameObject)) loaded = Prefab.read(path, TextAsset.read(file));
 			else if (file != null) loaded = TextAsset.read(file);
+			// of art that comes in numbered series (Variant1, Head01, walk_01), the placeholders stand for the first only
+			else if ((type == typeof(GameObject) || type == typeof(AnimationClip)) && System.Text.RegularExpressions.Regex.IsMatch(path, "(Variant|Head|_)0*([2-9]|[1-9][0-9]+)(/|$)")) return null;
 			else if (type == typeof(GameObject)) loaded = new GameObject { mAsset = true, mPlaceholder = true };
-			// the placeholder art has one clip of each animation: numbered variants ("walk_01") are missing
-			else if (type == typeof(AnimationClip) && System.Text.RegularExpressions.Regex.IsMatch(path, "_[0-9]+$")) return null;
 			else if (type != typeof(Object) && type != typeof(TextAsset)) loaded = (Object)create(type);
 			if (loaded == null) return null;
 			if (file == null || loaded is GameObject) loaded.name = path.Substring(path.LastIndexOf('/') + 1);

@@ -44,7 +44,7 @@ namespace UnityEngine
 			color = backgroundColor = contentColor = Color.white;
 		}
 
-		internal static void endFrame() { Recorded = sRecording; }
+		internal static void endFrame() { Recorded = sRecording; sAreas.Clear(); }
 
 		internal static void reset()
 		{
@@ -56,6 +56,9 @@ namespace UnityEngine
 		}
 
 		static bool isRepaint { get { return Event.current != null && Event.current.type == EventType.Repaint; } }
+
+		// where the current group or scroll view's contents start on the screen
+		internal static Vector2 origin { get { return sAreas.Count == 0 ? Vector2.zero : sAreas[sAreas.Count - 1].offset; } }
 
 		static Rect toScreen(Rect r)
 		{
@@ -75,15 +78,15 @@ namespace UnityEngine
 		static Event mouseIn(Rect s)
 		{
 			Event e = Event.current;
-			if (e == null || !enabled || (e.type != EventType.MouseDown && e.type != EventType.MouseUp) || !s.Contains(e.mousePosition)) return null;
-			return sAreas.Count == 0 || sAreas[sAreas.Count - 1].clip.Contains(e.mousePosition) ? e : null;
+			if (e == null || !enabled || (e.type != EventType.MouseDown && e.type != EventType.MouseUp) || !s.Contains(e.mousePosition + origin)) return null;
+			return sAreas.Count == 0 || sAreas[sAreas.Count - 1].clip.Contains(e.mousePosition + origin) ? e : null;
 		}
 
 		static void record(string kind, Rect s, GUIContent content)
 		{
 			string text = content.text;
 			if (string.IsNullOrEmpty(text) && content.image != null) text = content.image.name;
-			if (!string.IsNullOrEmpty(content.tooltip) && Event.current != null && s.Contains(Event.current.mousePosition)) tooltip = content.tooltip;
+			if (!string.IsNullOrEmpty(content.tooltip) && Event.current != null && s.Contains(Event.current.mousePosition + origin)) tooltip = content.tooltip;
 			if (isRepaint && visible(s)) sRecording.Add(new GUIRecord { Kind = kind, Rect = s, Text = text ?? "" });
 		}
 
@@ -139,7 +142,7 @@ namespace UnityEngine
 			Event e = mouseIn(s);
 			if (e == null) return value;
 			e.Use();
-			return leftValue + (rightValue - leftValue) * Mathf.Clamp01((e.mousePosition.x - s.x) / s.width);
+			return leftValue + (rightValue - leftValue) * Mathf.Clamp01((e.mousePosition.x + origin.x - s.x) / s.width);
 		}
 
 		public static string TextField(Rect position, string text) { return editText("TextField", position, text, skin.textField, false); }
