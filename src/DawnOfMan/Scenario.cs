@@ -76,7 +76,7 @@ namespace DawnOfMan
         {
             // The id is set before deserializing so a ScenarioDefinitionError raised during
             // loading can name this scenario.
-            mId = getScenarioIdFromPath(path);
+            mId = Util.camelCaseToLowerCase(getScenarioIdFromPath(path));
 
             Deserializer deserializer = new Deserializer(path);
             // Action and condition types must be registered before deserialize, or polymorphic

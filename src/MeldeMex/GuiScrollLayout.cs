@@ -3,8 +3,8 @@ using UnityEngine;
 namespace MeldeMex
 {
 	/// <summary>
-	/// Shows one element in a scroll view at most the given height tall; a taller element scrolls
-	/// and the view widens by a scroll bar. The element is placed at the view's own origin.
+	/// Shows one element in a scroll view of the given height; a taller element scrolls and the
+	/// view widens by a scroll bar. The element is placed at the view's own origin.
 	/// </summary>
 	public class GuiScrollLayout : GuiLayout
 	{
@@ -29,7 +29,7 @@ namespace MeldeMex
 		}
 
 		/// <summary>
-		/// Sets the highest the view may be.
+		/// Sets the height of the view.
 		/// </summary>
 		public override void setHeight(float height)
 		{
@@ -44,7 +44,7 @@ namespace MeldeMex
 			{
 				size.x += GuiConstants.getMargin();
 			}
-			size.y = Mathf.Min(size.y, mMaxHeight);
+			size.y = mMaxHeight;
 			mRect.size = fitSize(size);
 			if (place)
 			{

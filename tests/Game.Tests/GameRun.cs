@@ -48,7 +48,7 @@ namespace Game.Tests
 				{
 					foreach(FieldInfo field in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 					{
-						if(!field.IsInitOnly && !field.IsLiteral && field.FieldType.IsClass && field.FieldType.Assembly == game)
+						if(!field.IsInitOnly && !field.IsLiteral && (field.FieldType.IsClass && field.FieldType.Assembly == game || field.FieldType == typeof(string)))
 						{
 							field.SetValue(null, null);
 						}
@@ -74,6 +74,29 @@ namespace Game.Tests
 				Engine.runFrame();
 			}
 			Assert.Fail(what + " not reached in " + maxFrames + " frames; screen:\n" + screen());
+		}
+
+		// From the title menu, a new game of the free-play scenario as a player starts it, until it runs.
+		public static void newGame()
+		{
+			until(() => shows("New Game"), 3000, "title");
+			click("New Game");
+			click("No");
+			click("Continental Dawn");
+			click("Start");
+			untilPlaying();
+		}
+
+		// Runs through the loading screen (its terrain is made on a worker thread while frames pass)
+		// and the key that closes it, until the game runs.
+		public static void untilPlaying()
+		{
+			until(() => state() == "GameStateGame" && (shows("Press any key") || shows("icon_build")), 5000000, "game loaded");
+			if(shows("Press any key"))
+			{
+				key(KeyCode.Space);
+			}
+			until(() => shows("icon_build"), 100, "game running");
 		}
 
 		public static bool shows(string text)

@@ -22,6 +22,8 @@ namespace UnityEngine
 		public static void OpenURL(string url) { Debug.Log("OpenURL: " + url); }
 		public static void Quit() { Engine.quitRequested = true; }
 
+		internal static void reset() { logMessageReceived = null; }
+
 		internal static void log(string condition, string stackTrace, LogType type)
 		{
 			logMessageReceived?.Invoke(condition, stackTrace, type);

@@ -53,6 +53,17 @@ namespace UnityEngine
 			return c;
 		}
 
+		// a missing model: one blank mesh, a metre cube standing on the ground, and its renderer
+		internal static GameObject placeholderModel()
+		{
+			GameObject go = new GameObject { mAsset = true, mPlaceholder = true };
+			go.AddComponent<MeshFilter>().sharedMesh = placeholderMesh();
+			go.AddComponent<MeshRenderer>();
+			return go;
+		}
+
+		internal static Mesh placeholderMesh() { return new Mesh { bounds = new Bounds(new Vector3(0f, 0.5f, 0f), Vector3.one) }; }
+
 		// as a prefab's component comes from the engine's serializer: its public arrays, lists and serializable objects are never null
 		T placeholderComponent<T>()
 		{
@@ -144,7 +155,7 @@ namespace UnityEngine
 		}
 
 		// a copy of this object, its components and its children, in the scene
-		internal GameObject cloneTree()
+		GameObject copyTree()
 		{
 			GameObject go = (GameObject)MemberwiseClone();
 			go.mDestroyed = go.mAsset = false;
@@ -161,7 +172,7 @@ namespace UnityEngine
 			go.mTransform.mChildren = new List<Transform>();
 			foreach (Transform child in mTransform.mChildren)
 			{
-				Transform copy = child.gameObject.cloneTree().transform;
+				Transform copy = child.gameObject.copyTree().transform;
 				copy.mParent = go.mTransform;
 				go.mTransform.mChildren.Add(copy);
 			}
@@ -170,6 +181,20 @@ namespace UnityEngine
 		}
 
 		internal override Object cloneObject() { return cloneTree(); }
+
+		// as the engine does, a clone's skinned meshes use the clone's own bones
+		internal GameObject cloneTree()
+		{
+			GameObject go = copyTree();
+			Transform[] from = GetComponentsInChildren<Transform>(true), to = go.GetComponentsInChildren<Transform>(true);
+			Func<Transform, Transform> map = t => Array.IndexOf(from, t) is int i && i >= 0 ? to[i] : t;
+			foreach (SkinnedMeshRenderer r in go.GetComponentsInChildren<SkinnedMeshRenderer>(true))
+			{
+				r.bones = Array.ConvertAll(r.bones, b => map(b));
+				r.rootBone = map(r.rootBone);
+			}
+			return go;
+		}
 
 		// Awake and OnEnable for a new clone's behaviours
 		internal void awakeAll()

@@ -35,7 +35,8 @@ namespace UnityEngine
 			else if (file != null) loaded = TextAsset.read(file);
 			// of art that comes in numbered series (Variant1, Head01, walk_01), the placeholders stand for the first only
 			else if ((type == typeof(GameObject) || type == typeof(AnimationClip)) && System.Text.RegularExpressions.Regex.IsMatch(path, "(Variant|Head|_)0*([2-9]|[1-9][0-9]+)(/|$)")) return null;
-			else if (type == typeof(GameObject)) loaded = new GameObject { mAsset = true, mPlaceholder = true };
+			else if (type == typeof(GameObject)) loaded = (file = find(path, "_prefab")) != null ? Prefab.read(path, TextAsset.read(file)) : GameObject.placeholderModel();
+			else if (type == typeof(Mesh)) loaded = GameObject.placeholderMesh();
 			else if (type != typeof(Object) && type != typeof(TextAsset)) loaded = (Object)create(type);
 			if (loaded == null) return null;
 			if (file == null || loaded is GameObject) loaded.name = path.Substring(path.LastIndexOf('/') + 1);
@@ -50,6 +51,14 @@ namespace UnityEngine
 				foreach (Type t in type.Assembly.GetTypes())
 					if (!t.IsAbstract && type.IsAssignableFrom(t)) { type = t; break; }
 			return Activator.CreateInstance(type, true);
+		}
+
+		// the file of a folder that stands for all missing prefabs in it and below
+		static string find(string path, string name)
+		{
+			for (string folder = Path.GetDirectoryName(path); !string.IsNullOrEmpty(folder); folder = Path.GetDirectoryName(folder))
+				if (find(folder + "/" + name) is string file) return file;
+			return null;
 		}
 
 		static string find(string path)

@@ -117,8 +117,9 @@ namespace UnityEngine
 		public void SetDetailLayer(int xBase, int yBase, int layer, int[,] details)
 		{
 			int[,] d = detailLayer(layer);
-			for (int y = 0; y < details.GetLength(0); y++)
-				for (int x = 0; x < details.GetLength(1); x++)
+			// as the engine does, the part outside the detail resolution is left out
+			for (int y = 0; y < details.GetLength(0) && yBase + y < mDetailResolution; y++)
+				for (int x = 0; x < details.GetLength(1) && xBase + x < mDetailResolution; x++)
 					d[yBase + y, xBase + x] = details[y, x];
 		}
 
@@ -126,8 +127,8 @@ namespace UnityEngine
 		{
 			int[,] d = detailLayer(layer);
 			int[,] details = new int[height, width];
-			for (int y = 0; y < height; y++)
-				for (int x = 0; x < width; x++)
+			for (int y = 0; y < height && yBase + y < mDetailResolution; y++)
+				for (int x = 0; x < width && xBase + x < mDetailResolution; x++)
 					details[y, x] = d[yBase + y, xBase + x];
 			return details;
 		}
