@@ -71,6 +71,7 @@ namespace Game.Tests
 				{
 					return;
 				}
+				Assert.False(MeldeMex.ErrorManager.hasErrorOcurred(), "the game stopped on an error; screen:\n" + screen());
 				Engine.runFrame();
 			}
 			Assert.Fail(what + " not reached in " + maxFrames + " frames; screen:\n" + screen());
