@@ -1,5 +1,4 @@
 using System.Linq;
-using DawnOfMan;
 using UnityEngine;
 using Xunit;
 
@@ -123,7 +122,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void ARebindingIsKeptForTheNextStart()
+		public void ARebindingIsKeptForTheNextStartAndItsKeyWorks()
 		{
 			GameRun.start();
 			toTitle();
@@ -135,7 +134,13 @@ namespace Game.Tests
 			toTitle();
 			toControls();
 			Assert.Equal("K", row("Open panel help")[0].Text);
-			Assert.True(Settings.Instance.getBinding(GameAction.OpenPanelHelp).getKeyCode() == KeyCode.K);
+			GameRun.click("Back");
+			GameRun.click("Back");
+			GameRun.newGame();
+			GameRun.key(KeyCode.F1);
+			Assert.False(GameRun.shows("Choose a topic."), GameRun.screen());
+			GameRun.key(KeyCode.K);
+			Assert.True(GameRun.shows("Choose a topic."), GameRun.screen());
 		}
 
 		[Fact]

@@ -264,6 +264,7 @@ namespace UnityEngine
 		public static int GetQualityLevel() { return sLevel; }
 		public static void SetQualityLevel(int index) { sLevel = index; }
 		public static void SetQualityLevel(int index, bool applyExpensiveChanges) { sLevel = index; }
+		internal static void reset() { sLevel = 3; vSyncCount = 1; }
 	}
 
 	public static class RenderSettings

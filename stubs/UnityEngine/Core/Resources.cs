@@ -33,8 +33,10 @@ namespace UnityEngine
 			string file = type.IsAssignableFrom(typeof(TextAsset)) || type == typeof(GameObject) ? find(path) : null;
 			if (file != null && type == typeof(GameObject)) loaded = Prefab.read(path, TextAsset.read(file));
 			else if (file != null) loaded = TextAsset.read(file);
-			// of art that comes in numbered series (Variant1, Head01, walk_01), the placeholders stand for the first only
+			// of art that comes in numbered series (Variant1, Head01, walk_01), the placeholders stand for the first only;
+			// clips for a female or young model (walk_female, walk_young) are extras that a model may lack: none stand for them
 			else if ((type == typeof(GameObject) || type == typeof(AnimationClip)) && System.Text.RegularExpressions.Regex.IsMatch(path, "(Variant|Head|_)0*([2-9]|[1-9][0-9]+)(/|$)")) return null;
+			else if (type == typeof(AnimationClip) && System.Text.RegularExpressions.Regex.IsMatch(path, "_(female|young)(_[0-9]+)?$")) return null;
 			else if (type == typeof(GameObject)) loaded = (file = find(path, "_prefab")) != null ? Prefab.read(path, TextAsset.read(file)) : GameObject.placeholderModel();
 			else if (type == typeof(Mesh)) loaded = GameObject.placeholderMesh();
 			else if (type != typeof(Object) && type != typeof(TextAsset)) loaded = (Object)create(type);
