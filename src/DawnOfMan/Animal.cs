@@ -435,7 +435,7 @@ namespace DawnOfMan
 
                 if (attacker is Resident)
 				{
-					// Kills by residents are only reported up to the MetalWorking era. After that
+					// Kills by residents are only reported up to the CopperAge. After that
 					// era they produce no message.
 					if (TransientSingleton<KnowledgeManager>.CurrentInstance.getEra() <= Era.CopperAge)
 					{

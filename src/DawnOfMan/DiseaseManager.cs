@@ -128,9 +128,8 @@ namespace DawnOfMan
         }
       }
 
-      // The upper bound is Count - 1; whether the last crop can be picked depends on how range
-      // treats its bounds. An empty list throws here.
-      triggerCropDisease(treeIndexes[Singleton<RandomGenerator>.Instance.range(0, treeIndexes.Count - 1)]);
+      // An empty list throws here.
+      triggerCropDisease(treeIndexes[Singleton<RandomGenerator>.Instance.range(0, treeIndexes.Count)]);
     }
 
     public void triggerCropDisease(int treeIndex)

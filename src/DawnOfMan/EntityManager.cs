@@ -916,8 +916,8 @@ namespace DawnOfMan
 
         /// <summary>
         /// Tests every nav cell touched by the bounds. The corners are pulled in by 0.1, so cells
-        /// the bounds only graze at their edge are left out. Cells outside the graph come back null
-        /// and are ignored.
+        /// the bounds only graze at their edge are left out. Cells outside the graph have no node
+        /// and count as blocked.
         /// </summary>
         public bool intersectsBlockedAiNodes(Bounds bounds)
         {
@@ -932,12 +932,9 @@ namespace DawnOfMan
                 for (int y = startIndex.y; y <= endIndex.y; y++)
                 {
                     NavigationNode node = mNavigationGraph.getNode(x, y);
-                    if (node != null)
+                    if (node == null || !node.isActive() || node.hasAnyFlag(NodeFlags.Structure))
                     {
-                        if (!node.isActive() || node.hasAnyFlag(NodeFlags.Structure))
-                        {
-                            return true;
-                        }
+                        return true;
                     }
                 }
             }

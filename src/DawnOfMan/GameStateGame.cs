@@ -222,6 +222,7 @@ namespace DawnOfMan
         {
             Debug.Log( "Destroying game state" );
 
+            mSaveState.DisasterManager.destory();
             mPrimalVisionManager.destroy();
             mSaveState.GameCamera.destroy();
             mSaveState.SettlementManager.destroy();

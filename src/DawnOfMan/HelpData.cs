@@ -15,11 +15,11 @@ namespace DawnOfMan {
 		}
 
 		/// <summary>
-		/// Null when no topic has this id.
+		/// Null when no topic has this id (entities made on a click, such as details, have none).
 		/// </summary>
 		public HelpTopic findTopic(string id) {
-			HelpTopic topic;
-			mTopics.TryGetValue(id, out topic);
+			HelpTopic topic = null;
+			if (id != null) mTopics.TryGetValue(id, out topic);
 			return topic;
 		}
 

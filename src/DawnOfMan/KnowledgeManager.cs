@@ -256,7 +256,7 @@ namespace DawnOfMan
 
         public SuperEra getSuperEra()
         {
-            // CopperAge and every later era count as Post.
+            // CopperAge and every later era count as MetalAge.
             return mSaveState.Era >= Era.CopperAge ? SuperEra.MetalAge : SuperEra.StoneAge;
         }
 

@@ -236,7 +236,7 @@ namespace DawnOfMan
 						welfare += 0.333f * ragged / residentCount;
 
 						SuperEra era = KnowledgeManager.CurrentInstance.getSuperEra();
-						// Past the Primitive era the same style score counts half. An average
+						// In the MetalAge the same style score counts half. An average
 						// style of 1 gives the full third early on, but only a sixth later.
 						if (era == SuperEra.StoneAge)
 							welfare += 0.333f * Mathf.Clamp01((float)totalStyle / residentCount);
@@ -433,8 +433,8 @@ namespace DawnOfMan
 			EntityParameters parameters = new EntityParameters(position, new Quaternion(), Age.Adult, (Gender)(RandomGenerator.Instance.randomBool() ? 0 : 1), null);
 			Trader trader = entityManager.createEntityOnFloor<Trader>(humanType, parameters);
 
-			// The era bands choose the transport: a sledge for Tumi through Theseus, and a cart
-			// drawn by a random draught animal for Hatshepsut through Charlemagne. Other eras get
+			// The era bands choose the transport: a sledge for Mesolithic through Neolithic, and a cart
+			// drawn by a random draught animal for CopperAge through IronAge. Other eras get
 			// a trader on foot. This depends on Era being ordered.
 			if (era >= Era.Mesolithic && era <= Era.Neolithic)
 			{

@@ -199,7 +199,7 @@ namespace DawnOfMan
 
         private void onHuntFailed()
         {
-            // The failure message is shown only up to the BigManForest era.
+            // The failure message is shown only up to the Mesolithic.
             if (MeldeMex.TransientSingleton<KnowledgeManager>.CurrentInstance.getEra() <= Era.Mesolithic)
             {
                 Animal animal = getAnimal();

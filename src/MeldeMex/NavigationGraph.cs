@@ -373,9 +373,10 @@ namespace MeldeMex
 
 		/// <summary>
 		/// A* from start to target over active nodes (any node in unblock mode), keeping out of
-		/// deep water with NoSwimming. Fast mode weighs the distance to the target double, which
-		/// closes fewer nodes for a path that may be longer. Returns the target, or else the closed
-		/// node nearest to it; exhausted tells whether every node that could be entered was closed.
+		/// deep water with NoSwimming (a being already in it may swim out). Fast mode weighs the
+		/// distance to the target double, which closes fewer nodes for a path that may be longer.
+		/// Returns the target, or else the closed node nearest to it; exhausted tells whether every
+		/// node that could be entered was closed.
 		/// </summary>
 		private NavigationNode search(NavigationNode start, NavigationNode target, PathingFlags flags, out bool exhausted)
 		{
@@ -421,7 +422,7 @@ namespace MeldeMex
 				for (int i = 0; links != null && i < links.Length; i++)
 				{
 					NavigationNode link = links[i];
-					if (link.isClosed(executionId) || (!link.isActive() && !unblock) || (noSwimming && link.hasAnyFlag(NodeFlags.Water)))
+					if (link.isClosed(executionId) || (!link.isActive() && !unblock) || (noSwimming && link.hasAnyFlag(NodeFlags.Water) && !node.hasAnyFlag(NodeFlags.Water)))
 					{
 						continue;
 					}

@@ -38,7 +38,8 @@ namespace Game.Tests
 			new GameObject("Game").AddComponent<GameBehaviour>();
 		}
 
-		// The game keeps its singletons in static fields: a new start begins without them.
+		// The game keeps its singletons in static fields: a new start begins without them
+		// (a timer, stateless and set by its field's initializer, is kept).
 		private static void resetStatics()
 		{
 			Assembly game = typeof(GameBehaviour).Assembly;
@@ -48,7 +49,7 @@ namespace Game.Tests
 				{
 					foreach(FieldInfo field in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 					{
-						if(!field.IsInitOnly && !field.IsLiteral && (field.FieldType.IsClass && field.FieldType.Assembly == game || field.FieldType == typeof(string)))
+						if(!field.IsInitOnly && !field.IsLiteral && (field.FieldType.IsClass && field.FieldType.Assembly == game && field.FieldType != typeof(MeldeMex.PerformanceTimer) || field.FieldType == typeof(string)))
 						{
 							field.SetValue(null, null);
 						}

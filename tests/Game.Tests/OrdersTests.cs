@@ -3,42 +3,103 @@ using DawnOfMan;
 using MeldeMex;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace Game.Tests
 {
+	// Selecting things in the world and ordering them: context actions become tasks that people carry out.
 	public class OrdersTests
 	{
-		private readonly ITestOutputHelper mOut;
-		public OrdersTests(ITestOutputHelper o) { mOut = o; }
+		private static int count(string resourceId)
+		{
+			return EntityManager.CurrentInstance.getTypeEntities<Resource>().Count(e => ((Resource)e).getResourceType().getId() == resourceId);
+		}
 
-		static int logs() { var l = EntityManager.CurrentInstance.getTypeEntities<Resource>(); return l == null ? 0 : l.Count(e => ((Resource)e).getResourceType().getId() == "log"); }
-		[Fact]
-		public void Scratch()
+		// Clicks the screen where the camera shows the world point (right button for a command),
+		// after the double-click time of the click before.
+		internal static void clickWorld(System.Func<Vector3> position, int button = 0)
+		{
+			GameRun.frames(15);
+			Vector3 point = GameCamera.CurrentInstance.getCameraComponent().WorldToScreenPoint(position());
+			Engine.click(point.x, Screen.height - point.y, button);
+			GameRun.frames(3);
+		}
+
+		private static Vector3 newGame()
 		{
 			GameRun.start();
 			GameRun.newGame();
-			GameRun.frames(20);
-			Camera cam = GameCamera.CurrentInstance.getCameraComponent();
-			Vector3 center = EntityManager.CurrentInstance.getPlayerHumans()[0].getPosition();
-			var trees = TerrainManager.CurrentInstance.findCuttableTrees(center, 60);
-			mOut.WriteLine("trees " + trees.Count);
-			TreeRef tree = trees.OrderBy(t => (t.getPosition() - center).sqrMagnitude).First();
-			Vector3 p = cam.WorldToScreenPoint(tree.getPosition() + Vector3.up * 0.5f);
-			mOut.WriteLine("tree " + tree.getPosition() + " screen " + p);
-			Engine.click(p.x, Screen.height - p.y);
-			GameRun.frames(5);
-			mOut.WriteLine("selected " + Selection.CurrentInstance.getCount());
+			return EntityManager.CurrentInstance.getPlayerHumans()[0].getPosition();
+		}
+
+		// in the open middle of the screen, clear of the panels
+		private static bool inView(Vector3 position)
+		{
+			Vector3 point = GameCamera.CurrentInstance.getCameraComponent().WorldToScreenPoint(position);
+			return point.z > 0 && point.x > 200 && point.x < Screen.width - 300 && point.y > 150 && point.y < Screen.height - 100;
+		}
+
+		internal static TreeRef nearestTree(Vector3 home)
+		{
+			return TerrainManager.CurrentInstance.findCuttableTrees(home, 60).Where(t => inView(t.getPosition()))
+				.OrderBy(t => (t.getPosition() - home).sqrMagnitude).First();
+		}
+
+		// the nearest sticks clear of the settlement, where a click can't hit a person or a structure
+		private static DetailRef nearestSticks(Vector3 home)
+		{
+			int layer = Enumerable.Range(0, TerrainManager.CurrentInstance.getDetailPrototypeCount()).First(i => TerrainManager.CurrentInstance.getDetailPrototype(i).Name == "Sticks");
+			return TerrainManager.CurrentInstance.findDetails(home, 40, layer).Where(d => (d.getPosition() - home).magnitude > 10 && inView(d.getPosition()))
+				.OrderBy(d => (d.getPosition() - home).sqrMagnitude).First();
+		}
+
+		private static Task taskOf<T>() where T : Task
+		{
+			return Enumerable.Range(0, TaskManager.CurrentInstance.getTaskCount()).Select(TaskManager.CurrentInstance.getTask).OfType<T>().FirstOrDefault();
+		}
+
+		[Fact]
+		public void OrderedTasksAreTakenInPriorityOrderAndCarriedOut()
+		{
+			Vector3 home = newGame();
+			TreeRef tree = nearestTree(home);
+			clickWorld(() => tree.getPosition() + Vector3.up * 0.5f);
 			GameRun.click("icon_context_action_cut_down");
-			GameRun.frames(2);
-			mOut.WriteLine("tasks " + TaskManager.CurrentInstance.getTaskCount());
-			for (int i = 0; i < TaskManager.CurrentInstance.getTaskCount(); i++) mOut.WriteLine(" " + TaskManager.CurrentInstance.getTask(i).GetType().Name + " perf " + TaskManager.CurrentInstance.getTask(i).getPerformers().Count);
+			DetailRef sticks = nearestSticks(home);
+			clickWorld(() => sticks.getPosition());
+			GameRun.click("icon_context_action_gather_detail");
+
+			// gathering materials comes before cutting trees, though ordered later
+			Assert.Equal(2, TaskManager.CurrentInstance.getTaskCount());
+			Assert.IsType<TaskGatherDetail>(TaskManager.CurrentInstance.getTask(0));
+			Assert.IsType<TaskCutDown>(TaskManager.CurrentInstance.getTask(1));
+
+			int before = count("sticks");
 			GameRun.key(KeyCode.Alpha4);
-			for (int k = 0; k < 40; k++) {
-				GameRun.frames(100);
-				mOut.WriteLine(k + " cuttable " + TerrainManager.CurrentInstance.treeIsCuttable(tree) + " removed " + TerrainManager.CurrentInstance.treeIsRemoved(tree) + " tasks " + TaskManager.CurrentInstance.getTaskCount() + " t " + Time.timeScale + " logs " + logs());
-			}
-			Assert.False(ErrorManager.hasErrorOcurred(), GameRun.screen());
+			GameRun.until(() => count("sticks") > before && taskOf<TaskGatherDetail>() == null, 3000, "sticks gathered");
+			Assert.False(TerrainManager.CurrentInstance.anyDetails(sticks));
+			// nobody has an axe: the tree waits
+			Assert.Equal(0, taskOf<TaskCutDown>().getPerformers().Count);
+			Assert.True(TerrainManager.CurrentInstance.treeIsCuttable(tree));
+		}
+
+		// A command (right click) with a person selected runs the first action that the person can
+		// do: only actions allowed as direct orders, and only with the tool they need.
+		[Fact]
+		public void DirectOrderRunsOnlyAnActionThePersonCanDo()
+		{
+			Vector3 home = newGame();
+			Human human = EntityManager.CurrentInstance.getPlayerHumans().First(h => h.getAge() == Age.Adult);
+			clickWorld(() => human.getPosition() + Vector3.up * 0.5f);
+			Assert.Same(human, Selection.CurrentInstance.getEntity(0));
+
+			clickWorld(() => nearestTree(home).getPosition() + Vector3.up * 0.5f, 1);
+			Assert.True(GameRun.shows("No tools to Cut down"), GameRun.screen());
+			Assert.Equal(0, TaskManager.CurrentInstance.getTaskCount());
+
+			clickWorld(() => nearestSticks(home).getPosition(), 1);
+			Task task = taskOf<TaskGatherDetail>();
+			Assert.True(task != null && task.isDirect(), GameRun.screen());
+			Assert.Same(task, human.getTask());
 		}
 	}
 }
