@@ -13,22 +13,11 @@ namespace Game.Tests
 	public class BuildingTests
 	{
 		// A new game of the free-play scenario at the named location (River Valley keeps its
-		// storage on dry ground; the location is otherwise picked at random).
+		// storage on dry ground).
 		internal static void newGame(string location)
 		{
 			GameRun.start();
-			GameRun.until(() => GameRun.shows("New Game"), 3000, "title");
-			GameRun.click("New Game");
-			GameRun.click("No");
-			GameRun.click("Continental Dawn");
-			if(!GameRun.shows(location))
-			{
-				GUIRecord arrow = GUI.Recorded.First(r => r.Text == "selector_right");
-				Engine.click(arrow.Rect.center.x, arrow.Rect.center.y);
-				GameRun.frames(3);
-			}
-			GameRun.click("Start");
-			GameRun.untilPlaying();
+			GameRun.newGame(location);
 		}
 
 		// Clicks the button with the named icon (GameRun.click takes any text that holds it, so

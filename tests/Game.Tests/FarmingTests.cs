@@ -184,7 +184,7 @@ namespace Game.Tests
 		}
 
 		// Brings the camera to the entity, turning and moving it until neither another entity nor a
-		// panel is in front, and clicks it.
+		// panel is in front, and clicks it (again if someone walked in front of it meanwhile).
 		public static void clickOn(PhysicalEntity entity, int button = 0)
 		{
 			Camera camera = GameCamera.CurrentInstance.getCameraComponent();
@@ -199,7 +199,10 @@ namespace Game.Tests
 				{
 					Engine.click(point.x, Screen.height - point.y, button);
 					GameRun.frames(3);
-					return;
+					if(button != 0 || Selection.CurrentInstance.isSelected(entity))
+					{
+						return;
+					}
 				}
 			}
 			Assert.Fail("no clear view of " + entity + "; screen:\n" + GameRun.screen());

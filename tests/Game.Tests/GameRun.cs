@@ -32,6 +32,9 @@ namespace Game.Tests
 			mRunning = true;
 			Engine.reset();
 			resetStatics();
+			// a test's run repeats: the game's shared generator and the engine's are seeded
+			MeldeMex.Singleton<MeldeMex.RandomGenerator>.mInstance = new MeldeMex.RandomGenerator(1);
+			UnityEngine.Random.InitState(1);
 			Directory.CreateDirectory(DataFolder);
 			Application.persistentDataPath = DataFolder;
 			Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", DataFolder);
@@ -78,13 +81,20 @@ namespace Game.Tests
 			Assert.Fail(what + " not reached in " + maxFrames + " frames; screen:\n" + screen());
 		}
 
-		// From the title menu, a new game of the free-play scenario as a player starts it, until it runs.
-		public static void newGame()
+		// From the title menu, a new game of the free-play scenario as a player starts it, until it
+		// runs; the player picks the location (the details screen preselects one at random).
+		public static void newGame(string location = "Lake Plains")
 		{
 			until(() => shows("New Game"), 3000, "title");
 			click("New Game");
 			click("No");
 			click("Continental Dawn");
+			if(!shows(location))
+			{
+				GUIRecord arrow = GUI.Recorded.First(r => r.Text == "selector_right");
+				Engine.click(arrow.Rect.center.x, arrow.Rect.center.y);
+				frames(3);
+			}
 			click("Start");
 			untilPlaying();
 		}

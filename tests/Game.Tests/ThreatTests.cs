@@ -150,17 +150,23 @@ namespace Game.Tests
 		[Fact]
 		public void DiseaseStrikesTheHerdOrACrop()
 		{
-			// every sheep falls ill in a livestock outbreak, else the wheat is blighted; the first
-			// outbreak comes in the second year, so tents and firewood see the men through the winter
+			// a livestock outbreak strikes one domestic kind, sheep or cattle, and every head of it
+			// falls ill; else the wheat is blighted. The first outbreak comes in the second year, so
+			// tents, firewood and a year's stores (food rots in a year) see the men through each
+			// winter, and the stables and their grain the herds.
+			string stores = "<action type=\"Spawn\" entity_type=\"grain\" placement=\"Storage\" amount=\"20\"/><action type=\"Spawn\" entity_type=\"cured_meat\" placement=\"Storage\" amount=\"20\"/>";
 			play("<action type=\"Spawn\" entity_type=\"tent\" placement=\"StartLocation\" amount=\"2\"/><action type=\"Spawn\" entity_type=\"log\" placement=\"Storage\" amount=\"20\"/>"
-				+ "<action type=\"Spawn\" entity_type=\"sheep\" placement=\"StartLocation\" amount=\"3\" age=\"Adult\"/>"
-				+ "<action type=\"SetDiseaseParameters\" individual_disease_chance=\"1\"/>");
-			List<Entity> sheep = EntityManager.CurrentInstance.getTeamEntities(Team.Player).getTypeEntities<Animal>();
-			GameRun.until(() => sheep.Any(a => ((Being)a).getCondition() == Condition.Disease) || DiseaseManager.CurrentInstance.getDiseasedCropIndex() != -1, 100000, "an outbreak");
+				+ "<action type=\"Spawn\" entity_type=\"sheep\" placement=\"StartLocation\" amount=\"3\" age=\"Adult\"/><action type=\"Spawn\" entity_type=\"cattle\" placement=\"StartLocation\" amount=\"2\" age=\"Adult\"/>"
+				+ stores + "<action type=\"SetDiseaseParameters\" individual_disease_chance=\"1\"/>", "",
+				"<event id=\"stores\"><condition type=\"TimeElapsed\" timer=\"GameTime\" value=\"1.1y\"/><actions>" + stores + "</actions></event>");
+			FarmingTests.spawn<Structure>("stables", FarmingTests.storagePosition() + new Vector3(16, 0, 0));
+			List<Entity> herd = EntityManager.CurrentInstance.getTeamEntities(Team.Player).getTypeEntities<Animal>();
+			GameRun.until(() => herd.Any(a => ((Being)a).getCondition() == Condition.Disease) || DiseaseManager.CurrentInstance.getDiseasedCropIndex() != -1, 100000, "an outbreak");
 			int crop = DiseaseManager.CurrentInstance.getDiseasedCropIndex();
 			if(crop == -1)
 			{
-				Assert.All(sheep, a => Assert.Equal(Condition.Disease, ((Being)a).getCondition()));
+				AnimalType kind = ((Animal)herd.First(a => ((Being)a).getCondition() == Condition.Disease)).getAnimalType();
+				Assert.All(herd.Where(a => ((Animal)a).getAnimalType() == kind), a => Assert.Equal(Condition.Disease, ((Being)a).getCondition()));
 				GameRun.frames(2);
 				Assert.True(GameRun.shows("is sick"), GameRun.screen());
 			}

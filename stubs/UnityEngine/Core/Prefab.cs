@@ -20,6 +20,8 @@ namespace UnityEngine
 	internal static class Prefab
 	{
 		static GameObject sRoot;
+		// the component types by name, as the prefabs name them
+		static System.Collections.Generic.Dictionary<string, Type> sTypes = new System.Collections.Generic.Dictionary<string, Type>();
 
 		internal static GameObject read(string path, TextAsset text)
 		{
@@ -45,8 +47,9 @@ namespace UnityEngine
 					continue;
 				}
 				if (!components) continue;
-				Type type = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetTypes())
-					.FirstOrDefault(t => t.Name == element.Name && typeof(Component).IsAssignableFrom(t));
+				if (!sTypes.TryGetValue(element.Name, out Type type))
+					sTypes[element.Name] = type = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetTypes())
+						.FirstOrDefault(t => t.Name == element.Name && typeof(Component).IsAssignableFrom(t));
 				if (type == null) throw new Exception("Prefab " + path + ": no component type " + element.Name);
 				GameObject.serialized(fill(type == typeof(Transform) ? go.transform : go.addComponent(type), element));
 			}

@@ -18,9 +18,8 @@ namespace UnityEngine
 		{
 			hitInfo = new RaycastHit();
 			bool found = false;
-			foreach (Collider c in Collider.live())
+			foreach (Collider c in Collider.live(layerMask))
 			{
-				if ((layerMask & (1 << c.gameObject.layer)) == 0) continue;
 				float distance;
 				Vector3 normal;
 				if (c.raycast(ray, maxDistance, out distance, out normal))
@@ -56,10 +55,10 @@ namespace UnityEngine
 			return c;
 		}
 
-		internal static List<Collider> live()
+		internal static List<Collider> live(int layerMask)
 		{
 			sColliders.RemoveAll(c => c.mDestroyed);
-			return sColliders.FindAll(c => c.gameObject.activeInHierarchy && c.gameObject.inScene);
+			return sColliders.FindAll(c => (layerMask & (1 << c.gameObject.layer)) != 0 && c.gameObject.activeInHierarchy && c.gameObject.inScene);
 		}
 
 		// the distance along the ray to the first surface point within maxDistance
