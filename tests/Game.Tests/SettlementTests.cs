@@ -102,7 +102,7 @@ namespace Game.Tests
 			GameRun.frames(1500);
 			Assert.All(children, child => Assert.Null(child.findItem(EntityFlags.Tool)));
 			Assert.False(children[0].anySpaceLeft(SlotType.Tool));
-			Assert.Contains(spears, s => s.isActive());
+			Assert.Contains(spears, s => s.isFree());
 
 			SeasonManager.CurrentInstance.setTimeOfYear(0.9999f);
 			// the age is checked as the being next turns idle, after its next errand
