@@ -23,7 +23,7 @@ namespace MeldeMex
 		public static readonly Color HighlightColor = new Color(1f, 0.8f, 0.3f);
 
 		private const float ReferenceHeight = 1080f;
-		private const float Margin = 16f;
+		private const float Margin = 10f;
 
 		// Indexed by GuiElementSize, VerySmall to Huge.
 		private static readonly float[] IconSizes = { 32f, 40f, 56f, 72f, 96f, 128f };
