@@ -79,8 +79,7 @@ namespace Game.Tests
 			clickOn(cow);
 			GameRun.click("icon_context_action_slaughter");
 			GameRun.key(KeyCode.Alpha4);
-			fastUntil(() => count("raw_meat") > 0, 5000, "the cow butchered");
-			Assert.True(cow.isDead());
+			fastUntil(() => cow.isDead() && count("raw_meat") > 0, 5000, "the cow slaughtered and butchered");
 		}
 
 		// In winter domestic animals shelter in the stables, and their keepers bring them water and
@@ -117,7 +116,8 @@ namespace Game.Tests
 			Transport sledge = (Transport)EntityManager.CurrentInstance.getTypeEntities<Transport>()[0];
 
 			GameRun.key(KeyCode.Alpha1);
-			Human human = EntityManager.CurrentInstance.getPlayerHumans().First(h => h.getAge() == Age.Adult);
+			// one out in the open (not in a tent or at work inside a structure)
+			Human human = EntityManager.CurrentInstance.getPlayerHumans().First(h => h.getAge() == Age.Adult && h.isActive());
 			clickOn(human);
 			clickOn(sledge, 1);
 			GameRun.until(() => human.getAttached<Transport>() == sledge, 3000, "the sledge taken");

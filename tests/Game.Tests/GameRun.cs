@@ -32,9 +32,7 @@ namespace Game.Tests
 			mRunning = true;
 			Engine.reset();
 			resetStatics();
-			// a test's run repeats: the game's shared generator and the engine's are seeded
-			MeldeMex.Singleton<MeldeMex.RandomGenerator>.mInstance = new MeldeMex.RandomGenerator(1);
-			UnityEngine.Random.InitState(1);
+			seed();
 			Directory.CreateDirectory(DataFolder);
 			Application.persistentDataPath = DataFolder;
 			Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", DataFolder);
@@ -109,6 +107,15 @@ namespace Game.Tests
 				key(KeyCode.Space);
 			}
 			until(() => shows("icon_build"), 100, "game running");
+			seed();
+		}
+
+		// A test's run repeats: the game's shared generator and the engine's are seeded (again once
+		// loaded, as the music draws from the shared one in as many frames as loading took).
+		private static void seed()
+		{
+			MeldeMex.Singleton<MeldeMex.RandomGenerator>.mInstance = new MeldeMex.RandomGenerator(1);
+			UnityEngine.Random.InitState(1);
 		}
 
 		public static bool shows(string text)
