@@ -43,6 +43,7 @@ namespace DawnOfMan
 
 		public ExtraQualitySettings getCurrent()
 		{
+			// Requires one entry per Unity quality level; a missing entry throws out of range.
 			return Settings[QualitySettings.GetQualityLevel()];
 		}
 	}
