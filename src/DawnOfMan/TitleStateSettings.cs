@@ -92,8 +92,6 @@ namespace DawnOfMan {
                 StringList.get("vsync_on")
             };
             mVSyncSelector = createSelector(vSyncOptions, Singleton<Settings>.Instance.getVSync() ? 1 : 0, onVSyncChanged);
-            // The selector is wrapped in a modifier but never added to the layout, so it is only
-            // toggled, not shown.
             mFpsLimitSelector = createSelector(FpsLimitOptions, currentFpsLimit(), onFpsLimitChanged);
             mFpsLimitModifier = new GuiModifier(mFpsLimitSelector);
             // An FPS limit only matters with vsync off, so the selector is disabled while vsync is
@@ -108,6 +106,8 @@ namespace DawnOfMan {
 
             addSettingLabel(innerLayout, "vsync");
             innerLayout.add(mVSyncSelector);
+            addSettingLabel(innerLayout, "fps_limit");
+            innerLayout.add(mFpsLimitModifier);
             addSettingLabel(innerLayout, "anti_aliasing");
             innerLayout.add(mAntiAliasingSelector);
 

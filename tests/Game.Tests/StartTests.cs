@@ -95,6 +95,13 @@ namespace Game.Tests
 			Assert.Equal("1920x1080", selected("Resolution"));
 			Assert.Equal("9", selected("Music volume"));
 			Assert.Equal(fullMusic * 0.9f, musicVolume(), 4);
+			// the FPS limit is disabled while vsync is on, and set once it is off
+			clickAt(row("FPS limit")[1]);
+			Assert.Equal("Unlimited", selected("FPS limit"));
+			clickAt(row("Vertical sync")[1]);
+			clickAt(row("FPS limit")[1]);
+			Assert.Equal("30", selected("FPS limit"));
+			Assert.Equal(30, Application.targetFrameRate);
 			GameRun.click("Back");
 			Assert.True(GameRun.shows("New Game"), GameRun.screen());
 			Assert.Equal(1920, Screen.width);
@@ -106,6 +113,8 @@ namespace Game.Tests
 			GameRun.click("Settings");
 			Assert.Equal("1920x1080", selected("Resolution"));
 			Assert.Equal("9", selected("Music volume"));
+			Assert.Equal("30", selected("FPS limit"));
+			Assert.Equal(30, Application.targetFrameRate);
 		}
 
 		[Fact]
