@@ -503,7 +503,7 @@ namespace DawnOfMan
                         }
                     }
                 }
-                else
+                else if (!(entity is MinableEntity))
                 {
                     List<PhysicalEntity> entities = entityManager.findSameNearbyEntitities(entity, Selection.DoubleClickRadius);
                     for (int i = 0; i < entities.Count; i++)
