@@ -47,6 +47,11 @@ namespace Host
 					Engine.mouseMove(point[0], point[1]);
 					Engine.runFrame();
 					break;
+				case "drag":
+					float[] points = rest.Split(' ').Select(float.Parse).ToArray();
+					Engine.drag(points[0], points[1], points[2], points[3]);
+					Engine.runFrames(2);
+					break;
 				case "key":
 					Engine.pressKey((KeyCode)Enum.Parse(typeof(KeyCode), rest));
 					Engine.runFrames(2);

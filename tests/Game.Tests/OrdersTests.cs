@@ -101,5 +101,51 @@ namespace Game.Tests
 			Assert.True(task != null && task.isDirect(), GameRun.screen());
 			Assert.Same(task, human.getTask());
 		}
+
+		// A double click on a stone selects it, also once a tech is researched (a tech heads the entity type list).
+		[Fact]
+		public void DoubleClickOnAStoneSelectsIt()
+		{
+			Vector3 home = newGame();
+			KnowledgeManager.CurrentInstance.addKnowledge("Knowledge found", 5, null, Vector3.zero);
+			GameRun.key(KeyCode.F7);
+			GameRun.click("icon_composite_tools");
+			GameRun.key(KeyCode.F7);
+			TerrainManager terrain = TerrainManager.CurrentInstance;
+			Minable stone = Enumerable.Range(0, terrain.getMinableCount()).Select(terrain.getMinable)
+				.Where(m => !m.isDeposit() && inView(m.getPosition())).OrderBy(m => (m.getPosition() - home).sqrMagnitude).First();
+			clickWorld(() => stone.getPosition());
+			Engine.click(Input.mousePosition.x, Screen.height - Input.mousePosition.y);
+			GameRun.frames(3);
+			Assert.False(ErrorManager.hasErrorOcurred(), GameRun.screen());
+			Assert.Equal(1, Selection.CurrentInstance.getCount());
+			Assert.Same(stone, ((MinableEntity)Selection.CurrentInstance.getEntity(0)).getMinableRef().getMinable());
+		}
+
+		// A box dragged over the people selects them all; an animal inside the box too is left out.
+		[Fact]
+		public void DraggedBoxSelectsTheResidentsInIt()
+		{
+			Vector3 home = newGame();
+			GameRun.key(KeyCode.Space);
+			// the camera backs off, so that all of them stand clear of the bottom panel
+			Engine.keyDown(KeyCode.S);
+			GameRun.frames(10);
+			Engine.keyUp(KeyCode.S);
+			Human[] people = EntityManager.CurrentInstance.getPlayerHumans().ToArray();
+			Animal sheep = FarmingTests.spawn<Animal>("sheep", home + new Vector3(1, 0, 1), Age.Adult, Gender.Female);
+			GameRun.frames(3);
+			Camera camera = GameCamera.CurrentInstance.getCameraComponent();
+			Vector3[] points = people.Select(h => h.getCenter()).Append(sheep.getCenter()).Select(camera.WorldToScreenPoint).ToArray();
+			float left = points.Min(p => p.x) - 20, right = points.Max(p => p.x) + 20;
+			float top = Screen.height - points.Max(p => p.y) - 20, bottom = Screen.height - points.Min(p => p.y) + 20;
+			Engine.drag(left, top, right, bottom);
+			GameRun.frames(3);
+			Selection selection = Selection.CurrentInstance;
+			PhysicalEntity[] selected = Enumerable.Range(0, selection.getCount()).Select(selection.getEntity).ToArray();
+			Assert.Equal(people.Length, selected.Length);
+			Assert.All(people, h => Assert.Contains(h, selected));
+			Assert.False(ErrorManager.hasErrorOcurred(), GameRun.screen());
+		}
 	}
 }
