@@ -45,8 +45,7 @@ namespace Game.Tests
 		// A built structure next to the storage, as the scenario's Spawn action makes one.
 		internal static Structure spawn(string typeId, Vector3 offset)
 		{
-			StructureType type = EntityTypeManager.CurrentInstance.findById<StructureType>(typeId);
-			return (Structure)new ActionSpawn().spawnEntity(type, find("storage").getPosition() + offset, 0);
+			return FarmingTests.spawn<Structure>(typeId, find("storage").getPosition() + offset);
 		}
 
 		internal static Structure find(string typeId)

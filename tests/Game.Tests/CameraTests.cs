@@ -8,7 +8,7 @@ namespace Game.Tests
 	// The game camera, as the player drives it with the keys and the panels.
 	public class CameraTests
 	{
-		private static void hold(KeyCode key, int frames)
+		internal static void hold(KeyCode key, int frames)
 		{
 			Engine.keyDown(key);
 			GameRun.frames(frames);

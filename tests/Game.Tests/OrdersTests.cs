@@ -129,9 +129,7 @@ namespace Game.Tests
 			Vector3 home = newGame();
 			GameRun.key(KeyCode.Space);
 			// the camera backs off, so that all of them stand clear of the bottom panel
-			Engine.keyDown(KeyCode.S);
-			GameRun.frames(10);
-			Engine.keyUp(KeyCode.S);
+			CameraTests.hold(KeyCode.S, 10);
 			Human[] people = EntityManager.CurrentInstance.getPlayerHumans().ToArray();
 			Animal sheep = FarmingTests.spawn<Animal>("sheep", home + new Vector3(1, 0, 1), Age.Adult, Gender.Female);
 			GameRun.frames(3);

@@ -25,21 +25,13 @@ namespace Game.Tests
 		private static void untilFast(System.Func<bool> condition, int maxFrames, string what)
 		{
 			GameRun.key(KeyCode.Alpha4);
-			GameRun.until(() =>
-			{
-				if(TimeManager.CurrentInstance.getTimeScale() == 1f)
-				{
-					Engine.pressKey(KeyCode.Alpha4);
-				}
-				return condition();
-			}, maxFrames, what);
+			FarmingTests.fastUntil(condition, maxFrames, what);
 		}
 
 		// A built tent by the start, placed as the scenario places its storage: room to rest, shelter and give birth.
 		private static void spawnTent(float x)
 		{
-			StructureType tent = EntityTypeManager.CurrentInstance.findById<StructureType>("tent");
-			new ActionSpawn().spawnEntity(tent, SettlementManager.CurrentInstance.getStartLocation() + new Vector3(x, 0f, 0f), 0f);
+			FarmingTests.spawn<Structure>("tent", SettlementManager.CurrentInstance.getStartLocation() + new Vector3(x, 0f, 0f));
 		}
 
 		// From late fall (the time of year set as a scenario's SetTimeOfYear does), the game's own
