@@ -370,11 +370,11 @@ namespace DawnOfMan {
                     return true;
                 }
                 if (GameModeManager.CurrentInstance.getCurrentGameMode().shouldDefendAnimalsInSameHerd()) {
-                    if (target.getReference() == animal.getReference()) {
+                    if (animal.getReference() != null && target.getReference() == animal.getReference()) {
                         return true;
                     }
                 }
-                if (attacker is Animal && target.getReference() == animal.getReference()) {
+                if (attacker is Animal && animal.getReference() != null && target.getReference() == animal.getReference()) {
                     return true;
                 }
             }
