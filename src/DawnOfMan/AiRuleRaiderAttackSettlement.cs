@@ -16,7 +16,12 @@ namespace DawnOfMan
 		public override bool run(Being being) {
 			Raider raider = (Raider) being;
 			EntityManager entityManager = TransientSingleton<EntityManager>.CurrentInstance;
-			ResourceType weaponType = raider.findWeapon().getResourceType();
+			Resource weapon = raider.findWeapon();
+
+			if (weapon == null)
+				return false;
+
+			ResourceType weaponType = weapon.getResourceType();
 			PhysicalEntity closestEntity = raider.getClosestAttacker();
 
 			if (closestEntity == null)
