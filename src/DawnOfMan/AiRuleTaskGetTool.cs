@@ -70,7 +70,7 @@ namespace DawnOfMan
         }
 
         /// <summary>
-        /// Called on arrival at the tool; if the primary pickup fails the task is dropped, and the
+        /// Called on arrival at the tool; if the pickup fails the task is dropped, and the
         /// human is left idle in every case.
         /// </summary>
         public override void onTarget(Being being)
@@ -78,8 +78,9 @@ namespace DawnOfMan
             Human human = (Human)being;
             Task task = human.getTask();
 
-            if (task != null && task.getAttribute() != ResourceAttribute.Count)
+            if (task != null && (task.getAttribute() != ResourceAttribute.Count || task.getSecondaryAttribute() != ResourceAttribute.Count))
             {
+                ResourceAttribute toolAttribute = task.getAttribute() != ResourceAttribute.Count ? task.getAttribute() : task.getSecondaryAttribute();
                 // try pickup
                 bool pickup = false;
                 Resource resource = (Resource)being.getTargetEntity();
@@ -87,7 +88,7 @@ namespace DawnOfMan
                 {
                     // Frees a tool slot first, so a human whose tool slots are all full can still
                     // swap in the new tool.
-                    ensureFreeSlot(being, resource, task.getAttribute());
+                    ensureFreeSlot(being, resource, toolAttribute);
                     if (being.anySpaceLeft(SlotType.Tool))
                     {
                         if (being.loadResourceFromStructureOrGround(resource, SlotType.Tool))
