@@ -50,6 +50,8 @@ namespace DawnOfMan
             mWrapMode = wrapMode;
             mFlags = flags;
             List<AnimationClip> anims = null;
+            mClips = null;
+            mPendingAnimation = false;
             var clips = mEntity.getAnimations(animationType);
             if (clips != null && clips.Length > 0)
             {
@@ -95,7 +97,7 @@ namespace DawnOfMan
             mPendingAnimation = false;
             mTimedEvents = false;
             mCurrentAnimationSound = null;
-            mAnimation.Stop();
+            if (mAnimation != null) mAnimation.Stop();
         }
 
         /// <summary>
@@ -133,7 +135,7 @@ namespace DawnOfMan
             for (int clip = 0; clip < regular_clips.Length; ++clip)
             {
                 var state = mAnimation[regular_clips[clip].name];
-                if (state.length > time) time = state.length;
+                if (state != null && state.length > time) time = state.length;
             }
             return time;
         }
