@@ -1277,8 +1277,8 @@ namespace DawnOfMan
                 List<Entity> entities = null;
                 if(restrictedEntityType != null)
                 {
-                    // getTypeEntities can return null, and that case is not handled here.
-                    entities = TransientSingleton<EntityManager>.CurrentInstance.getTypeEntities(getTeam(), getEntityType());
+                    // getTypeEntities can return null, which is treated as an empty list.
+                    entities = TransientSingleton<EntityManager>.CurrentInstance.getTypeEntities(getTeam(), restrictedEntityType) ?? new List<Entity>();
                 }
                 else
                 {
