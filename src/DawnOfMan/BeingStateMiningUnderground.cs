@@ -92,7 +92,7 @@ namespace DawnOfMan
                    
                     // More than 3 pieces produced, a full mine, an exhausted vein or the tool's
                     // usage returning true ends the shift.
-                    if (tool.onUsage(2) == true || mMiningSaveState.ProducedResources.Count >= 3 ||
+                    if (tool.onUsage(2) == true || (mMiningSaveState.ProducedResources != null && mMiningSaveState.ProducedResources.Count >= 3) ||
                         mine.anySpaceLeft(SlotType.Resource) == false || mine.getResourcesLeft() <= 0)
                     {
                         endWork = true;
