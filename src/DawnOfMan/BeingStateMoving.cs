@@ -621,7 +621,7 @@ namespace DawnOfMan
 
 			if (hasMoveFlag(MoveFlags.Sprint))
 			{
-				if (mMoveStyle == MoveStyle.Walk)
+				if (mMoveStyle == MoveStyle.Walk || mMoveStyle == MoveStyle.Sneak)
 				{
 					// ActionDistance serves as the sprint radius, doubled when the target itself
 					// is sprinting. A value of zero or less never starts a sprint.
