@@ -32,7 +32,7 @@ namespace DawnOfMan
                     // Compares squared lengths to avoid a square root; with the default 20 this
                     // means under 400 squared units. Strictly less, so exactly 20 away does not
                     // count.
-                    if ((entity.getPosition() - markerPosition).sqrMagnitude < mState.Distance * mState.Distance)
+                    if (entity != null && (entity.getPosition() - markerPosition).sqrMagnitude < mState.Distance * mState.Distance)
                     {
                         return true;
                     }
