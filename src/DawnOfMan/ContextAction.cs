@@ -325,14 +325,12 @@ namespace DawnOfMan {
                 // The tool requirement is met if the performer carries a matching tool or a free
                 // resource with that attribute exists anywhere.
                 if (!performer.hasTool(this.mRequiredAttribute, false) && !EntityManager.CurrentInstance.anyFreeResourcesWithAttibute(this.mRequiredAttribute)) {
-                    errorMessage = StringList.get("disabled_no_tools_available", this.getName());
-                    return false;
-                }
-                // When an alternate attribute is set, it must be satisfied as well as the main
-                // one, not instead of it.
-                if (this.mAltRequiredAttribute != ResourceAttribute.Count && !performer.hasTool(this.mAltRequiredAttribute, false) && !EntityManager.CurrentInstance.anyFreeResourcesWithAttibute(this.mAltRequiredAttribute)) {
-                    errorMessage = StringList.get("disabled_no_tools_available", this.getName());
-                    return false;
+                    // When an alternate attribute is set, it can be satisfied instead of the
+                    // main one.
+                    if (this.mAltRequiredAttribute == ResourceAttribute.Count || (!performer.hasTool(this.mAltRequiredAttribute, false) && !EntityManager.CurrentInstance.anyFreeResourcesWithAttibute(this.mAltRequiredAttribute))) {
+                        errorMessage = StringList.get("disabled_no_tools_available", this.getName());
+                        return false;
+                    }
                 }
             }
             return true;
