@@ -38,8 +38,8 @@ namespace DawnOfMan {
         
         public override List<ContextAction> getContextActions() {
         	List<ContextAction> actions = new List<ContextAction>(1);
-            // Unlike the check, the cancel lookup below targets the entity itself rather than the
-            // wrapped detail ref.
+            // Like the check, the cancel lookup below targets the wrapped detail ref rather than the
+            // entity itself.
             if (TransientSingleton<TaskManager>.CurrentInstance.anyTasksTargeting(new TaskTarget(getWrappedTerrainEntity()))) {
                 ContextAction action = new ContextAction(ContextActionType.CancelTask, GameAction.Remove, ContextActionFlags.None);
                 action.setTargetTask(TransientSingleton<TaskManager>.CurrentInstance.getTaskTargetting(new TaskTarget(this)));
