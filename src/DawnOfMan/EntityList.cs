@@ -19,9 +19,11 @@ namespace DawnOfMan
 
 		public EntityList(EntityList<T> list)
 		{
-			mEntities = new EntityRef<T>[list.mEntities.Length];
-			// Copies the reference structs, not the entities; the new list grows independently.
-			Array.Copy(list.mEntities, mEntities, mEntities.Length);
+			if (list.mEntities != null) {
+				mEntities = new EntityRef<T>[list.mEntities.Length];
+				// Copies the reference structs, not the entities; the new list grows independently.
+				Array.Copy(list.mEntities, mEntities, mEntities.Length);
+			}
 			mCount = list.mCount;
 		}
 
