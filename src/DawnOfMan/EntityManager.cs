@@ -386,7 +386,7 @@ namespace DawnOfMan
                     if (entity.isActive())
                     {
                         Vector3 screenPosition = TransientSingleton<GameCamera>.CurrentInstance.getCameraComponent().WorldToScreenPoint(entity.getCenter());
-                        if (screenPosition.z < maxDistance)
+                        if (screenPosition.z > 0 && screenPosition.z < maxDistance)
                         {
                             if (screenRect.Contains(new Vector2(screenPosition.x, screenPosition.y)))
                             {

@@ -137,12 +137,15 @@ namespace Game.Tests
 			Vector3[] points = people.Select(h => h.getCenter()).Append(sheep.getCenter()).Select(camera.WorldToScreenPoint).ToArray();
 			float left = points.Min(p => p.x) - 20, right = points.Max(p => p.x) + 20;
 			float top = Screen.height - points.Max(p => p.y) - 20, bottom = Screen.height - points.Min(p => p.y) + 20;
+			// one resident is moved behind the camera, where its mirror image falls inside the box
+			Human behind = people[0];
+			behind.setPosition(2 * camera.transform.position - 2 * behind.getCenter() + behind.getPosition());
 			Engine.drag(left, top, right, bottom);
 			GameRun.frames(3);
 			Selection selection = Selection.CurrentInstance;
 			PhysicalEntity[] selected = Enumerable.Range(0, selection.getCount()).Select(selection.getEntity).ToArray();
-			Assert.Equal(people.Length, selected.Length);
-			Assert.All(people, h => Assert.Contains(h, selected));
+			Assert.Equal(people.Length - 1, selected.Length);
+			Assert.All(people.Skip(1), h => Assert.Contains(h, selected));
 			Assert.False(ErrorManager.hasErrorOcurred(), GameRun.screen());
 		}
 	}
