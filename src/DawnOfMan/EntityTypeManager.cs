@@ -331,6 +331,10 @@ namespace DawnOfMan
     {
       List<T> list = new List<T>();
       List<EntityType> types = getTypeEntities<T>();
+      if (types == null)
+      {
+        return list;
+      }
       for (int i = 0; i < types.Count; i++)
       {
         T letter = (T)types[i];
