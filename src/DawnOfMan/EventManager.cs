@@ -69,10 +69,10 @@ namespace DawnOfMan
             ScenarioEvent[] events = TransientSingleton<Scenario>.CurrentInstance.getEvents();
             if (events != null)
             {
-                // This requires EventData to have been loaded or initialized; when events shrink,
+                // EventData is null when the save had no events; when events shrink,
                 // the array is truncated and the loop below does nothing.
-                int prevEventLength = mSaveState.EventData.Length;
-                if (events.Length != mSaveState.EventData.Length)
+                int prevEventLength = mSaveState.EventData != null ? mSaveState.EventData.Length : 0;
+                if (events.Length != prevEventLength)
                 {
                     Array.Resize(ref mSaveState.EventData, events.Length);
                 }
