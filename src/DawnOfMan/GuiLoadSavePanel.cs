@@ -25,8 +25,8 @@ public class GuiLoadSavePanel {
 			mSavesFolder=Util.getFilesFolder()+"/Saves";
 			mFilename=filename;
 			mName=Path.GetFileNameWithoutExtension(filename);
-			// Only the displayed name is cut to 20 characters. The filename stays whole, so a save
-			// with a longer name will not match in entryExists().
+			// Only the displayed name is cut to 20 characters. The filename stays whole, and
+			// entryExists() compares against it.
 			if (mName.Length>20) {
 				mName=mName.Substring(0,20);
 			}
@@ -427,8 +427,8 @@ public class GuiLoadSavePanel {
 
 	private void onNameChosen(object parameter) {
 		string text=(string)parameter;
-		// The chosen name gets ".sav" added. Only the bare name is checked against the truncated
-		// entry names.
+		// The chosen name gets ".sav" added. Only the bare name is checked against the entry
+		// filenames without extension.
 		mSelectedSave=text+".sav";
 		mSaveNameDialog=null;
 		if (entryExists(text)) {
@@ -482,7 +482,7 @@ public class GuiLoadSavePanel {
 
 	private bool entryExists(string name) {
 		for (int i=0;i<mEntries.Length;i++) {
-			if (mEntries[i].getName()==name) {
+			if (Path.GetFileNameWithoutExtension(mEntries[i].getFilename())==name) {
 				return true;
 			}
 		}
