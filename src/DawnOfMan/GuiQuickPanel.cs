@@ -524,7 +524,7 @@ public class GuiQuickPanel : SelfSerializable
 			// rows in the grouped view.
 			int elementCount = Mathf.Max(foodLayout.getElementCount(), materialLayout.getElementCount(), toolLayout.getElementCount(), clothingLayout.getElementCount());
 
-			int columns = Mathf.Min(elementCount, 8);
+			int columns = Mathf.Max(Mathf.Min(elementCount, 8), 1);
 			GuiGridLayout layout = new GuiGridLayout(columns, GuiFlags.None);
 			layout.setOuterMargin(outerMargin);
 			layout.setInnerMargin(innerMargin);
