@@ -733,7 +733,10 @@ namespace DawnOfMan
 					{
 						for (int j = 0; j < slot.getAmount(); j++)
 						{
-							transferItemTo(storage, slot.getEntity(j));
+							if (transferItemTo(storage, slot.getEntity(j)))
+							{
+								j--;
+							}
 						}
 					}
 				}
@@ -759,6 +762,7 @@ namespace DawnOfMan
 							{
 								return;
 							}
+							j--;
 						}
 					}
 				}
