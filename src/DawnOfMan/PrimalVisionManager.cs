@@ -376,17 +376,19 @@ namespace DawnOfMan
           // slot with one material.
           mMaterials.Add(new KeyValuePair<Renderer, Material[]>(renderer, renderer.sharedMaterials));
 
+          Texture originalTexture = renderer.sharedMaterial != null ? renderer.sharedMaterial.mainTexture : null;
+
           renderer.sharedMaterial = mEntititesMaterial;
 
           MaterialPropertyBlock materialPropertyBlock = new MaterialPropertyBlock();
           materialPropertyBlock.SetColor(ShaderId.Color, color);
           materialPropertyBlock.SetFloat(ShaderId.CullDistance, CullDistance);
 
-          // The albedo texture is taken from the replacement material, and a replacement texture
+          // The albedo texture is taken from the original material, and a replacement texture
           // overrides it.
           if (renderer.sharedMaterial.HasProperty(ShaderId.Albedo))
           {
-            Texture texture = replacementTexture != null ? (Texture)replacementTexture : renderer.sharedMaterial.mainTexture;
+            Texture texture = replacementTexture != null ? (Texture)replacementTexture : originalTexture;
 
             if (texture != null)
             {
