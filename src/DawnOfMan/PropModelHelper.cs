@@ -451,8 +451,8 @@ namespace DawnOfMan
 				ModelVariations[] depositExhaustedVariations = depositParameters.Prototypes[d].ExhaustedModels;
 
 				depositModels[d] = new GameObject[depositVariations.Length];
-				// The exhausted array is sized by Models and indexed in step with it, so
-				// ExhaustedModels needs at least as many entries as Models.
+				// The exhausted array is sized by Models and indexed in step with it; entries
+				// without a matching ExhaustedModels entry stay null.
 				exhaustedModels[d] = new GameObject[depositVariations.Length];
 
 				for (int v = 0; v < depositVariations.Length; ++v)
@@ -460,7 +460,10 @@ namespace DawnOfMan
 					string depositName = depositParameters.Prototypes[d].Name;
 
 					depositModels[d][v] = addModel(depositVariations[v], depositName);
-					exhaustedModels[d][v] = addModel(depositExhaustedVariations[v], depositName + "Exhausted");
+					if (depositExhaustedVariations != null && v < depositExhaustedVariations.Length)
+					{
+						exhaustedModels[d][v] = addModel(depositExhaustedVariations[v], depositName + "Exhausted");
+					}
 				}
 			}
 
