@@ -196,6 +196,10 @@ namespace DawnOfMan
             ResourceAttribute primaryAttribute = resourceType.getPrimaryAttribute();
             // Passing ResourceAttribute.Count here would index past mAttributes, so the other type
             // needs at least one non-zero attribute.
+            if (primaryAttribute == ResourceAttribute.Count)
+            {
+                return getMaxAttribute() > 0;
+            }
             return getAttribute(primaryAttribute) > resourceType.getAttribute(primaryAttribute);
         }
 
