@@ -937,11 +937,15 @@ namespace DawnOfMan
 				startNode.setY(GameUtil.floorPosition(getPosition()).y);
 				endNode.setY(GameUtil.floorPosition(getPosition()).y);
 
-				startNode.removeLink(mBridgeNodes[0]);
-				endNode.removeLink(mBridgeNodes[mBridgeNodes.Count-1]);
-				for (int i = 0; i < mBridgeNodes.Count; i++)
+				if (mBridgeNodes != null)
 				{
-					mBridgeNodes[i].destroy();
+					startNode.removeLink(mBridgeNodes[0]);
+					endNode.removeLink(mBridgeNodes[mBridgeNodes.Count-1]);
+					for (int i = 0; i < mBridgeNodes.Count; i++)
+					{
+						mBridgeNodes[i].destroy();
+					}
+					mBridgeNodes = null;
 				}
 			}
 		}
@@ -2376,7 +2380,7 @@ namespace DawnOfMan
 						// 10, items move up to layer 1. Past 18 they move to layer 2, and past 29
 						// to layer 3. So index 0–10 is 11 items on the ground, and on layer 1 only
 						// the even indices 12, 14, 16 and 18 are placed.
-						if (layer < StorageLayers.Length && index > StorageLayers[layer])
+						if (layer < StorageLayers.Length - 1 && index > StorageLayers[layer])
 						{
 							layer++;
 						}
