@@ -68,7 +68,7 @@ namespace DawnOfMan
             for (int i = 0; i < performerCount; i++)
             {
                 Human human = task.getPerformer(i);
-                if (human.isActive() && human.isAlive())
+                if (human != null && human.isActive() && human.isAlive())
                 {
                     float distance = (human.getPosition() - position).sqrMagnitude;
                     if (distance < maxDistance)

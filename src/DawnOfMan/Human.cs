@@ -1416,7 +1416,7 @@ namespace DawnOfMan
                 for (int i = 0; i < performerCount; i++)
                 {
                     Human performer = task.getPerformer(i);
-                    if (performer != this && performer.distance(this) < 2.0f)
+                    if (performer != null && performer != this && performer.distance(this) < 2.0f)
                     {
                         nearPerformer = performer;
                         return true;

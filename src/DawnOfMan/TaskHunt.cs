@@ -165,6 +165,10 @@ namespace DawnOfMan
                     for (int i = 0; i < count; ++i)
                     {
                         Human human = mTaskSaveState.Performers[i];
+                        if (human == null)
+                        {
+                            continue;
+                        }
                         float distToAnimal = Vector3.Distance(animal.getPosition(), human.getPosition());
                         ResourceType relevantTool = human.findToolType(ResourceAttribute.Hunting);
                         // After the attack begins, at least one hunter must stay within three
