@@ -1510,8 +1510,11 @@ namespace DawnOfMan
 			Shader.SetGlobalFloat(TerrainShaderIds.GradientOffset, gradientOffset);
 
 			GlobalFog fog = GameCamera.CurrentInstance.getCameraObject().GetComponent<GlobalFog>();
-			fog.height = Mathf.Lerp(mPreviousVisualSetup.ScatteringHeight, mVisualSetup.ScatteringHeight, mVisualSetupTransition);
-			fog.excludeFarPixels = Mathf.Lerp(mPreviousVisualSetup.ScatteringExcludeFarPixels, mVisualSetup.ScatteringExcludeFarPixels, mVisualSetupTransition);
+			if(fog != null)
+			{
+				fog.height = Mathf.Lerp(mPreviousVisualSetup.ScatteringHeight, mVisualSetup.ScatteringHeight, mVisualSetupTransition);
+				fog.excludeFarPixels = Mathf.Lerp(mPreviousVisualSetup.ScatteringExcludeFarPixels, mVisualSetup.ScatteringExcludeFarPixels, mVisualSetupTransition);
+			}
 
 			mTreeModelHelper.setTransitionProperties( mPreviousVisualSetup, mVisualSetup, mVisualSetupTransition );
 			mPropModelHelper.setTransitionProperties( mVisualSetupTransition );
