@@ -311,7 +311,7 @@ namespace DawnOfMan
                     // chunks (span 0.25) and x = 0.6, i = 2, so the local value is (0.6 - 0.5) /
                     // 0.25 = 0.4.
                     Vector3 localPosition = (instance.position - new Vector3(x, 0, y)) / chunkSize;
-                    Vector3 realPosition = Vector3.Scale(localPosition, terrainSize);
+                    Vector3 realPosition = terrain.transform.position + Vector3.Scale(localPosition, terrain.terrainData.size);
                     // Height is resampled from the chunk terrain and normalized by the terrain
                     // height. This places trees on the ground regardless of the generated y.
                     instance.position = new Vector3(localPosition.x, terrain.SampleHeight(realPosition) / terrainSize.y, localPosition.z);

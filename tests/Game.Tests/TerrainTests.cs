@@ -60,6 +60,24 @@ namespace Game.Tests
 			Assert.Equal(0, raised);
 		}
 
+		// The trees of a new game stand on the ground of their chunk.
+		[Fact]
+		public void TreesStandOnTheGround()
+		{
+			GameRun.start();
+			GameRun.newGame();
+			Vector3 home = EntityManager.CurrentInstance.getPlayerHumans()[0].getPosition();
+			System.Collections.Generic.List<TreeRef> trees = TerrainManager.CurrentInstance.findCuttableTrees(home, 150);
+			Assert.NotEmpty(trees);
+			foreach (TreeRef tree in trees)
+			{
+				Vector3 position = tree.getPosition();
+				RaycastHit hit;
+				Assert.True(Physics.Raycast(new Ray(position + Vector3.up * 200, Vector3.down), out hit, 400, TerrainConstants.TerrainLayerMask));
+				Assert.Equal(hit.point.y, position.y, 1);
+			}
+		}
+
 		[Fact]
 		public void MinableGoesDownAsItIsMinedAndEndsEmpty()
 		{
