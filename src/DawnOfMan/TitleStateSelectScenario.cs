@@ -321,11 +321,11 @@ namespace DawnOfMan {
 
         private GuiElement createScenarioElement(string scenarioRelativePath,
                 ScenarioMetadata scenarioMetadata, float layoutMargin, bool small) {
-            // This name still ends in ".scn", because GetFileNameWithoutExtension only strips
-            // ".xml". It is used as-is for the completion lookups below, while strippedName drives
+            // GetFileNameWithoutExtension only strips ".xml", so the remaining ".scn" is removed
+            // here. It is used for the completion lookups below, while strippedName drives
             // the string ids.
             string name = Util.camelCaseToLowerCase(Path.GetFileNameWithoutExtension(
-                scenarioRelativePath));
+                scenarioRelativePath)).Replace(".scn", string.Empty);
 
             Vector2 size = new Vector2(GuiConstants.getAdjustedSize(
                 EntrySize.x), GuiConstants.getAdjustedSize(EntrySize.y));
