@@ -315,12 +315,10 @@ namespace DawnOfMan {
         public void onResolutionChanged(GuiSelector selector, object tag, int value) {
             // Picking the resolution already in use sets no flag, so leaving is not held up
             // waiting for a change that will not come.
-            if (value != mCurrentResolution) {
-                Settings settings = Singleton<Settings>.Instance;
-                settings.setResolution(new Vector2i(mResolutions[value].width, mResolutions[value].height));
-                settings.save();
-                mResolutionChange = true;
-            }
+            Settings settings = Singleton<Settings>.Instance;
+            settings.setResolution(new Vector2i(mResolutions[value].width, mResolutions[value].height));
+            settings.save();
+            mResolutionChange = value != mCurrentResolution;
         }
 
         public void onLanguageChanged(GuiSelector selector, object tag, int value) {

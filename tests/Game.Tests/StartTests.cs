@@ -115,6 +115,12 @@ namespace Game.Tests
 			Assert.Equal("9", selected("Music volume"));
 			Assert.Equal("30", selected("FPS limit"));
 			Assert.Equal(30, Application.targetFrameRate);
+			// going to another resolution and back to the one in use keeps the one in use
+			clickAt(row("Resolution")[1]);
+			clickAt(row("Resolution")[0]);
+			GameRun.click("Back");
+			Assert.True(GameRun.shows("New Game"), GameRun.screen());
+			Assert.Equal(1920, Screen.width);
 		}
 
 		[Fact]
