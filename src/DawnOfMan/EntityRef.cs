@@ -91,7 +91,7 @@ namespace DawnOfMan
 
 		public override string ToString()
 		{
-			if (mEntity != null) {
+			if (mEntity != null && !mEntity.isDestroyed()) {
 				return mEntity.getName() + ":" + mId;
 			}
 

@@ -632,7 +632,7 @@ namespace DawnOfMan
 
 		public override string ToString()
 		{
-			var id = getEntityType().getId();
+			var id = isDestroyed() ? mSaveState.Id.ToString() : getEntityType().getId();
 			if (isDestroyed())
 				id += " (Destroyed)";
 			return id;
