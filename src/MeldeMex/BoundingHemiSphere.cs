@@ -58,6 +58,11 @@ namespace MeldeMex
             }
 
             disc = Mathf.Sqrt(disc);
+            if ((-b + disc) / c < 0)
+            {
+                distance = 0;
+                return false;
+            }
             float t1 = (-b - disc) / c;
             // y1 is measured relative to the base in squashed space; a negative value means the
             // nearer sphere hit lies in the lower, missing half.
