@@ -33,7 +33,7 @@ namespace MeldeMex
             float b = Vector3.Dot(mXmC, dir);
             float c = Vector3.Dot(mXmC, mXmC);
             float disc = b * b - a * (c - mRadius * mRadius);
-            if (disc >= 0)
+            if (disc >= 0 && Mathf.Sqrt(disc) - b >= 0)
             {
                 // Takes the nearer root; an origin inside the sphere gives a negative distance.
                 float t = -(b + Mathf.Sqrt(disc)) / a;
