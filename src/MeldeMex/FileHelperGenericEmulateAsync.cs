@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Threading;
 
 namespace MeldeMex
@@ -10,6 +11,19 @@ namespace MeldeMex
 	{
 		private int mDelay;
 		private bool mIsInitialised;
+		private readonly HashSet<Timer> mTimers = new HashSet<Timer>();
+
+		private void hold(Timer timer)
+		{
+			lock (mTimers) { mTimers.Add(timer); }
+			timer.Change(mDelay, Timeout.Infinite);
+		}
+
+		private void release(Timer timer)
+		{
+			lock (mTimers) { mTimers.Remove(timer); }
+			timer.Dispose();
+		}
 
 		/// <summary>
 		/// Not ready until the delay has passed, by default one second.
@@ -18,10 +32,13 @@ namespace MeldeMex
 			: base(registeredFolders)
 		{
 			mDelay = asyncDelayMs;
-			new Timer(obj =>
+			Timer timer = null;
+			timer = new Timer(obj =>
 				{
+					release(timer);
 					mIsInitialised = true;
-				}, null, mDelay, Timeout.Infinite);
+				}, null, Timeout.Infinite, Timeout.Infinite);
+			hold(timer);
 		}
 
 		public override bool isReady()
@@ -31,26 +48,35 @@ namespace MeldeMex
 
 		public override void listFiles(string folder, ListFilesCallback callback)
 		{
-			new Timer(obj =>
+			Timer timer = null;
+			timer = new Timer(obj =>
 				{
+					release(timer);
 					base.listFiles(folder, callback);
-				}, null, mDelay, Timeout.Infinite);
+				}, null, Timeout.Infinite, Timeout.Infinite);
+			hold(timer);
 		}
 
 		public override void load(string folder, string filename, LoadCallback callback)
 		{
-			new Timer(obj =>
+			Timer timer = null;
+			timer = new Timer(obj =>
 			{
+				release(timer);
 				base.load(folder, filename, callback);
-			}, null, mDelay, Timeout.Infinite);
+			}, null, Timeout.Infinite, Timeout.Infinite);
+			hold(timer);
 		}
 
 		public override void write(string folder, FileOp[] ops, WriteCallback callback)
 		{
-			new Timer(obj =>
+			Timer timer = null;
+			timer = new Timer(obj =>
 			{
+				release(timer);
 				base.write(folder, ops, callback);
-			}, null, mDelay, Timeout.Infinite);
+			}, null, Timeout.Infinite, Timeout.Infinite);
+			hold(timer);
 		}
 	}
 }
