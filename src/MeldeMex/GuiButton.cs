@@ -26,8 +26,8 @@ namespace MeldeMex
         private bool mWasInside;
         private object mTag;
         /// <summary>
-        /// Holds a VoidCallback or a VoidParameterCallback; doClick picks the type by whether a tag
-        /// is set, so a tag must always go with the parameter form.
+        /// Holds a VoidCallback or a VoidParameterCallback; doClick picks the form by the
+        /// delegate's type.
         /// </summary>
         private object mCallback;
         private Color mTextColor = Constants.ColorWhite;
@@ -291,7 +291,7 @@ namespace MeldeMex
 
                 if (mCallback != null)
                 {
-                    if (mTag != null)
+                    if (mCallback is VoidParameterCallback)
                     {
                         ((VoidParameterCallback)mCallback)(mTag);
                     }
@@ -310,7 +310,7 @@ namespace MeldeMex
                     {
                         SfxPlayer.Instance.play2D(mClickSound, AudioFlags.None, 1, 0);
                     }
-                    if (mRightClickTag != null)
+                    if (mRightClickCallback is VoidParameterCallback)
                     {
                         ((VoidParameterCallback)mRightClickCallback)(mRightClickTag);
                     }
