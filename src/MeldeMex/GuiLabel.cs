@@ -245,7 +245,7 @@ namespace MeldeMex
 				// Shrinks single-word text one point at a time until it fits the rect's width.
 				if (this.hasAnyFlag(GuiFlags.AutoOneWordTextResize) && !this.mContent.text.Contains(" "))
 				{
-					while (this.mStyle.CalcSize(this.mContent).x > this.mRect.width)
+					while (this.mStyle.fontSize > 1 && this.mStyle.CalcSize(this.mContent).x > this.mRect.width)
 					{
 						this.mStyle.fontSize--;
 					}
