@@ -95,7 +95,7 @@ namespace MeldeMex
 				// Fitting leaves room for one and a half arrow buttons; it reruns only after the
 				// selection changes.
 				float num = size2.x - vector.x * 1.5f;
-				while (this.mLabelStyle.CalcSize(this.mMainContent).x > num)
+				while (this.mLabelStyle.fontSize > 1 && this.mLabelStyle.CalcSize(this.mMainContent).x > num)
 				{
 					this.mLabelStyle.fontSize--;
 				}
