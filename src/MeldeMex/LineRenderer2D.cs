@@ -117,9 +117,9 @@ namespace MeldeMex
                     int lastIndex = mPoints.Length - 1;
                     Vector2 lastDelta = (mPoints[lastIndex] - mPoints[lastIndex - 1]).normalized;
                     mNormals[lastIndex] = new Vector2(-lastDelta.y, lastDelta.x);
-                    // The last point gets the offset again rather than offset+1, so the final
-                    // segment's texture runs backwards.
-                    mTexCoords[lastIndex] = mTexCoordOffset;
+                    // The last point gets offset+1, so the final segment's texture continues
+                    // forwards like the others.
+                    mTexCoords[lastIndex] = mTexCoordOffset + 1;
                     break;
                 }
                 case LineRenderMode.Loop:
