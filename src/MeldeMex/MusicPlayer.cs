@@ -115,6 +115,8 @@ public class MusicPlayer : Singleton<MusicPlayer>
             mNextTrack = nextTrack;
             mNextPlaylist = playlist;
             mSilenceTimeLeft = silenceTime;
+            // A looping clip never ends, so it is let run out for the queued track to start.
+            mAudioSource.loop = false;
         }
     }
 
@@ -124,7 +126,7 @@ public class MusicPlayer : Singleton<MusicPlayer>
     /// </summary>
     public void stop()
     {
-        mStopping = true;
+        mStopping = (mAudioSource != null);
         mResuming = false;
         mNextTrack = null;
     }
