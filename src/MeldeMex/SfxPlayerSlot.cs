@@ -228,7 +228,7 @@ namespace MeldeMex
         }
         public void stop(AudioFlags flags, float fadeTime = 1.0f)
         {
-            if ((flags & AudioFlags.Fade) != 0)
+            if ((flags & AudioFlags.Fade) != 0 && mFadeIn < 1.0f)
             {
                 // Works out what volume the sfx should be at when it finishes to ensure sounds
                 // fade out from the point they are at when the fade was requested.
@@ -311,7 +311,7 @@ namespace MeldeMex
                     // The volume is written before the negative check, so the last step may
                     // briefly set a negative volume before the stop.
                     mAudioSource.volume = mFadeOut * mVolume * mDefinition.Volume;
-                    if (mFadeOut < 0)
+                    if (mFadeOut <= 0)
                     {
                         mFadeOut = 0;
                         stopPlaying();

@@ -54,6 +54,20 @@ namespace Game.Tests
 			Assert.False(ErrorManager.hasErrorOcurred(), GameRun.screen());
 		}
 
+		// A builder who leaves in the same step as he came leaves no building sound behind.
+		[Fact]
+		public void ABuildingSoundStoppedAtOnceFallsSilent()
+		{
+			GameRun.start();
+			GameRun.newGame();
+			Buildable buildable = EntityManager.CurrentInstance.getFirstEntity<Structure>();
+			string clip = AudioList<AudioListGame>.Instance.Building.Clip.name;
+			buildable.addBuilder();
+			buildable.removeBuilder();
+			GameRun.frames(100);
+			Assert.False(hears(clip), heard());
+		}
+
 		// A dying child cries with a child's voice, a grown woman and man with their own.
 		[Fact]
 		public void ADyingChildCriesWithAChildsVoice()
