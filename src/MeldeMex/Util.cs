@@ -61,7 +61,7 @@ namespace MeldeMex
 		{
 			Color32[] originalTextureColors = originalTexture.GetPixels32 ();
 			for (int i = 0; i < originalTextureColors.Length; i++) {
-				originalTextureColors[i] = Constants.ColorRed;
+				originalTextureColors[i] = (Color)originalTextureColors[i] * color;
 			}
 			tintedTexture.SetPixels32 (originalTextureColors);
 			tintedTexture.Apply (); // Required in Unity web player
