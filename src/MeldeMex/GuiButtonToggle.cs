@@ -58,10 +58,10 @@ namespace MeldeMex
 				float height = (float)Screen.height;
 				// Insets the outline by two scaled units on every side so it sits inside the
 				// button's rect.
-				float num = GuiConstants.getAdjustedSize(2f);
+				float inset = GuiConstants.getAdjustedSize(2f);
 				Rect rect = this.mRect;
-				rect.position += new Vector2(num, num);
-				rect.size -= new Vector2(num, num) * 2f;
+				rect.position += new Vector2(inset, inset);
+				rect.size -= new Vector2(inset, inset) * 2f;
 				this.mPoints[0].x = rect.x;
 				this.mPoints[0].y = height - rect.y;
 				this.mPoints[1].x = rect.x + rect.size.x;

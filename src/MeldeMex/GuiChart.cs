@@ -43,11 +43,11 @@ namespace MeldeMex
 			this.createStyle();
 			this.setPoints();
 			GUI.DrawTexture(this.mRect, Constants.getBlackTexture());
-			float num = this.mRect.y + this.mRect.height * 0.5f;
+			float midlineY = this.mRect.y + this.mRect.height * 0.5f;
 			// One pixel thick at 540 pixels of screen height, scaling with resolution.
-			float num2 = (float)Screen.height / 540f;
+			float lineThickness = (float)Screen.height / 540f;
 			GUI.color = Color.gray;
-			GUI.DrawTexture(new Rect(this.mRect.x, num, this.mRect.width, num2), Texture2D.whiteTexture);
+			GUI.DrawTexture(new Rect(this.mRect.x, midlineY, this.mRect.width, lineThickness), Texture2D.whiteTexture);
 			GUI.color = Color.white;
 			if (this.mLineRenderer2D != null)
 			{
@@ -55,15 +55,15 @@ namespace MeldeMex
 			}
 			if (this.hasAnyFlag(GuiFlags.NumbersOnRight))
 			{
-				float x = this.mRect.x + this.mRect.width - this.mTextSize.x - num2;
+				float x = this.mRect.x + this.mRect.width - this.mTextSize.x - lineThickness;
 				GUI.Label(new Rect(x, this.mRect.y, this.mTextSize.x, this.mTextSize.y), this.mTopValue.ToString(), this.mStyle);
 				// Midline label uses integer division, so a top of 50 shows 25.
-				GUI.Label(new Rect(x, num, this.mTextSize.x, this.mTextSize.y), (this.mTopValue / 2).ToString(), this.mStyle);
+				GUI.Label(new Rect(x, midlineY, this.mTextSize.x, this.mTextSize.y), (this.mTopValue / 2).ToString(), this.mStyle);
 			}
 			else
 			{
 				GUI.Label(new Rect(this.mRect.x, this.mRect.y, this.mTextSize.x, this.mTextSize.y), this.mTopValue.ToString(), this.mStyle);
-				GUI.Label(new Rect(this.mRect.x, num, this.mTextSize.x, this.mTextSize.y), (this.mTopValue / 2).ToString(), this.mStyle);
+				GUI.Label(new Rect(this.mRect.x, midlineY, this.mTextSize.x, this.mTextSize.y), (this.mTopValue / 2).ToString(), this.mStyle);
 			}
 		}
 
@@ -89,11 +89,11 @@ namespace MeldeMex
 			// Fewer than two values draws no line, and the top labels keep their last value.
 			if (this.mLineRenderer2D == null && this.mValues != null && this.mValues.Length >= 2)
 			{
-				Vector2[] array = new Vector2[this.mValues.Length];
+				Vector2[] points = new Vector2[this.mValues.Length];
 				// The top rounds up to the next multiple of ten above the largest value, at least
 				// 10: a maximum of 37 gives 40, a maximum of 40 gives 50.
 				this.mTopValue = 10;
-				for (int i = 0; i < array.Length; i++)
+				for (int i = 0; i < points.Length; i++)
 				{
 					if (this.mValues[i] > this.mTopValue)
 					{
@@ -102,12 +102,12 @@ namespace MeldeMex
 				}
 				// Spreads points evenly across the width; five values sit at 0, 1/4, 1/2, 3/4 and
 				// all of width - 1.
-				int num = Mathf.Max(1, array.Length - 1);
-				for (int j = 0; j < array.Length; j++)
+				int segmentCount = Mathf.Max(1, points.Length - 1);
+				for (int j = 0; j < points.Length; j++)
 				{
-					array[j] = new Vector2(this.mRect.x + (this.mRect.width - 1f) * (float)j / (float)num, (float)Screen.height - (this.mRect.y + this.mRect.height - this.mRect.height * (float)this.mValues[j] / (float)this.mTopValue));
+					points[j] = new Vector2(this.mRect.x + (this.mRect.width - 1f) * (float)j / (float)segmentCount, (float)Screen.height - (this.mRect.y + this.mRect.height - this.mRect.height * (float)this.mValues[j] / (float)this.mTopValue));
 				}
-				this.mLineRenderer2D = new LineRenderer2D(array, GuiConstants.getAdjustedSize(2f), Singleton<GuiManager>.Instance.getSkin().getMaterial(SkinMaterial.ChartLine), LineRenderMode.Lines);
+				this.mLineRenderer2D = new LineRenderer2D(points, GuiConstants.getAdjustedSize(2f), Singleton<GuiManager>.Instance.getSkin().getMaterial(SkinMaterial.ChartLine), LineRenderMode.Lines);
 			}
 		}
 

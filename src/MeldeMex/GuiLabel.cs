@@ -165,38 +165,38 @@ namespace MeldeMex
 		{
 			FontDefinition fontDefinition = Singleton<GuiManager>.Instance.getSkin().getFontDefinition(this.mSkinFont);
 			int typeMinusOne = Mathf.Max((int)this.mElementSize - 1, 0);
-			float num = GuiConstants.getIconSize((GuiElementSize)typeMinusOne);
-			Vector2 vector = Constants.Vector2Zero;
+			float iconSize = GuiConstants.getIconSize((GuiElementSize)typeMinusOne);
+			Vector2 labelSize = Constants.Vector2Zero;
 			if (this.hasAnyFlag(GuiFlags.AutoSize))
 			{
 				// AutoSize measures unwrapped text and widens for an image plus half a margin.
-				vector = Util.getTextSize(this.mContent.text, fontDefinition.Font, this.mFontSize, fontDefinition.FontStyle, float.MaxValue);
+				labelSize = Util.getTextSize(this.mContent.text, fontDefinition.Font, this.mFontSize, fontDefinition.FontStyle, float.MaxValue);
 				if (this.mContent.image != null)
 				{
-					vector.x += num + GuiConstants.getMargin() * 0.5f;
-					vector.y = Mathf.Max(num, vector.y);
+					labelSize.x += iconSize + GuiConstants.getMargin() * 0.5f;
+					labelSize.y = Mathf.Max(iconSize, labelSize.y);
 				}
 			}
 			else if (this.hasAnyFlag(GuiFlags.AutoHeight))
 			{
-				vector = Util.getTextSize(this.mContent.text, fontDefinition.Font, this.mFontSize, fontDefinition.FontStyle, this.mFixedWidth);
+				labelSize = Util.getTextSize(this.mContent.text, fontDefinition.Font, this.mFontSize, fontDefinition.FontStyle, this.mFixedWidth);
 				// AutoHeight fixes the width and lets the measured text set the height.
-				vector.x = this.mFixedWidth;
+				labelSize.x = this.mFixedWidth;
 				if (this.mContent.image != null)
 				{
-					vector.y = Mathf.Max(num, vector.y);
+					labelSize.y = Mathf.Max(iconSize, labelSize.y);
 				}
 			}
 			else
 			{
 				// Without auto flags, text gets mWidthRatio icons of width (6 by default) and an
 				// empty label one square icon.
-				float num2 = (this.mContent.text != null && this.mContent.text.Length > 0) ? (num * this.mWidthRatio) : num;
-				vector = new Vector2(num2, num);
+				float labelWidth = (this.mContent.text != null && this.mContent.text.Length > 0) ? (iconSize * this.mWidthRatio) : iconSize;
+				labelSize = new Vector2(labelWidth, iconSize);
 			}
 			// Padding is added on both sides, so padding 4 grows each dimension by 8.
-			vector += new Vector2(this.mPadding * 2f, this.mPadding * 2f);
-			this.mRect.size = vector;
+			labelSize += new Vector2(this.mPadding * 2f, this.mPadding * 2f);
+			this.mRect.size = labelSize;
 		}
 
 		public void setFontSize(int fontSize)
@@ -234,8 +234,8 @@ namespace MeldeMex
 				this.mStyle.normal.background = this.mImageBackground;
 				this.mStyle.clipping = this.mTextClipping;
 				this.mStyle.normal.textColor = this.mTextColor;
-				int num = Mathf.RoundToInt(this.mPadding);
-				this.mStyle.padding = new RectOffset(num, num, num, num);
+				int padding = Mathf.RoundToInt(this.mPadding);
+				this.mStyle.padding = new RectOffset(padding, padding, padding, padding);
 				FontDefinition fontDefinition = Singleton<GuiManager>.Instance.getSkin().getFontDefinition(this.mSkinFont);
 				fontDefinition.applyToStyle(this.mStyle);
 				if (this.hasAnyFlag(GuiFlags.Rich))

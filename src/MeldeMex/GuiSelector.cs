@@ -72,9 +72,9 @@ namespace MeldeMex
 		private Vector2 calculateSize()
 		{
 			int typeMinusOne = Mathf.Max((int)this.mElementSize - 1, 0);
-			float num = GuiConstants.getIconSize((GuiElementSize)typeMinusOne);
-			float x = num * 6f;
-			return new Vector2(x, num);
+			float iconSize = GuiConstants.getIconSize((GuiElementSize)typeMinusOne);
+			float x = iconSize * 6f;
+			return new Vector2(x, iconSize);
 		}
 
 		public override void render()
@@ -82,29 +82,29 @@ namespace MeldeMex
 			Vector2 position = this.mRect.position;
 			Vector2 size = this.mRect.size;
 			// Arrow buttons are square, as wide as the control is high.
-			Vector2 vector = new Vector2(this.mRect.height, this.mRect.height);
+			Vector2 arrowButtonSize = new Vector2(this.mRect.height, this.mRect.height);
 			this.createStyle();
-			Vector2 size2 = size;
+			Vector2 labelSize = size;
 			// The label extends one margin above and below so the text is not clipped vertically.
-			size2.y += GuiConstants.getMargin() * 2f;
-			Vector2 position2 = position;
-			position2.y -= GuiConstants.getMargin();
+			labelSize.y += GuiConstants.getMargin() * 2f;
+			Vector2 labelPosition = position;
+			labelPosition.y -= GuiConstants.getMargin();
 			if (this.hasAnyFlag(GuiFlags.AutoTextResize) && !this.mTextIsFitted)
 			{
 				this.mLabelStyle.fontSize = GuiConstants.getFontSize(this.mElementSize);
 				// Fitting leaves room for one and a half arrow buttons; it reruns only after the
 				// selection changes.
-				float num = size2.x - vector.x * 1.5f;
-				while (this.mLabelStyle.fontSize > 1 && this.mLabelStyle.CalcSize(this.mMainContent).x > num)
+				float maxTextWidth = labelSize.x - arrowButtonSize.x * 1.5f;
+				while (this.mLabelStyle.fontSize > 1 && this.mLabelStyle.CalcSize(this.mMainContent).x > maxTextWidth)
 				{
 					this.mLabelStyle.fontSize--;
 				}
 				this.mTextIsFitted = true;
 			}
-			GUI.Label(new Rect(position2, size2), this.mMainContent, this.mLabelStyle);
+			GUI.Label(new Rect(labelPosition, labelSize), this.mMainContent, this.mLabelStyle);
 			Color contentColor = GUI.contentColor;
 			GUI.contentColor = this.mArrowColor;
-			if (GUI.Button(new Rect(position, vector), this.mLeftContent, this.mButtonStyle))
+			if (GUI.Button(new Rect(position, arrowButtonSize), this.mLeftContent, this.mButtonStyle))
 			{
 				this.playSound();
 				// Adding the length before the modulo keeps the index positive: with three
@@ -119,8 +119,8 @@ namespace MeldeMex
 				}
 				this.mMainContent.text = this.mOptions[this.mSelectedOption];
 			}
-			position.x += size.x - vector.x;
-			if (GUI.Button(new Rect(position, vector), this.mRightContent, this.mButtonStyle))
+			position.x += size.x - arrowButtonSize.x;
+			if (GUI.Button(new Rect(position, arrowButtonSize), this.mRightContent, this.mButtonStyle))
 			{
 				this.playSound();
 				this.mSelectedOption = (this.mSelectedOption + 1 + this.mOptions.Length) % this.mOptions.Length;

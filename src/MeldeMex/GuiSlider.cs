@@ -15,18 +15,18 @@ namespace MeldeMex
 
 		public GuiSlider(FloatParameterCallback valueCallback, GuiElementSize elementSize, GuiFlags flags = GuiFlags.None)
 		{
-			float num = GuiConstants.getIconSize(elementSize) * 0.75f;
-			this.mRect.size = new Vector2(num * 8f, num);
+			float sliderHeight = GuiConstants.getIconSize(elementSize) * 0.75f;
+			this.mRect.size = new Vector2(sliderHeight * 8f, sliderHeight);
 			this.mValueCallback = valueCallback;
 			this.mFlags = flags;
 		}
 
 		public override void render()
 		{
-			float num = this.mValue;
+			float previousValue = this.mValue;
 			this.mValue = GUI.HorizontalSlider(this.mRect, this.mValue, 0f, 1f);
 			// The callback fires only when the value actually changes, not on every draw.
-			if (num != this.mValue)
+			if (previousValue != this.mValue)
 			{
 				this.mValueCallback(this.mValue);
 			}

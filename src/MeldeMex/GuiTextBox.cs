@@ -23,10 +23,10 @@ namespace MeldeMex
 		{
 			this.mText = text;
 			int typeMinusOne = Mathf.Max((int)elementSize - 1, 0);
-			float num = GuiConstants.getIconSize((GuiElementSize)typeMinusOne);
+			float iconSize = GuiConstants.getIconSize((GuiElementSize)typeMinusOne);
 			this.mElementSize = elementSize;
-			this.mRect.width = num * 6f;
-			this.mRect.height = num;
+			this.mRect.width = iconSize * 6f;
+			this.mRect.height = iconSize;
 			this.mFlags = flags;
 		}
 
@@ -86,9 +86,9 @@ namespace MeldeMex
 				this.mStyle.normal.background = Constants.getBlackTexture();
 				this.mStyle.hover.background = Constants.getBlackTexture();
 				this.mStyle.focused.background = Constants.getBlackTexture();
-				int num = Mathf.RoundToInt(GuiConstants.getAdjustedSize(2f));
+				int padding = Mathf.RoundToInt(GuiConstants.getAdjustedSize(2f));
 				this.mStyle.margin = new RectOffset(0, 0, 0, 0);
-				this.mStyle.padding = new RectOffset(num, num, num, 0);
+				this.mStyle.padding = new RectOffset(padding, padding, padding, 0);
 				this.mStyle.border = new RectOffset(0, 0, 0, 0);
 				this.mStyle.fontSize = GuiConstants.getFontSize(this.mElementSize);
 				FontDefinition fontDefinition = Singleton<GuiManager>.Instance.getSkin().getFontDefinition(GuiConstants.getSkinFont(this.mElementSize));
