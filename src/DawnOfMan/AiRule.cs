@@ -53,7 +53,7 @@ namespace DawnOfMan {
         public void run(Being being) {
             if (this.mRuleList != null) {
                 this.mTimer.startSample();
-                for (int num = this.mRuleList.Count, i = 0; i < num; i++) {
+                for (int ruleCount = this.mRuleList.Count, i = 0; i < ruleCount; i++) {
                     AiRule rule = this.mRuleList[i];
                     bool target = rule.run(being);
                     if (target) {
@@ -89,7 +89,7 @@ namespace DawnOfMan {
         /// Returns the first rule of type T in priority order, or null if none matches.
         /// </summary>
         public AiRule findRule<T>() {
-            for (int num = this.mRuleList.Count, i = 0; i < num; i++) {
+            for (int ruleCount = this.mRuleList.Count, i = 0; i < ruleCount; i++) {
                 if (this.mRuleList[i] is T) {
                     return this.mRuleList[i];
                 }

@@ -377,9 +377,9 @@ namespace DawnOfMan
         int att = resourceType.getAttribute(attribute);
         // int.MaxValue means any positive value of the attribute matches; any other value must
         // match exactly.
-        bool flag = attributeValue == int.MaxValue ? att > 0 : att == attributeValue;
+        bool attributeMatches = attributeValue == int.MaxValue ? att > 0 : att == attributeValue;
 
-        if (flag && 
+        if (attributeMatches && 
             resourceType.getMinTradeEra() <= era && 
             resourceType.getMaxTradeEra() >= era)
         {

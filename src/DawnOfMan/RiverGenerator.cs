@@ -225,7 +225,7 @@ namespace DawnOfMan
 			}
 
 			float waterDepth = Depth / mParameters.Main.ChunkSize.y;
-			int size2 = mHeightmap.GetLength(0);
+			int heightmapSize = mHeightmap.GetLength(0);
 
 			for (int dx = -size.x * 2; dx <= size.x * 2; ++dx)
 			{
@@ -233,7 +233,7 @@ namespace DawnOfMan
 				{
 					int x = position.x + dx;
 					int y = position.y + dy;
-					if (x < 0 || y < 0 || x >= size2 || y >= size2)
+					if (x < 0 || y < 0 || x >= heightmapSize || y >= heightmapSize)
 					{
 						continue;
 					}
