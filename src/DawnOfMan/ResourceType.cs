@@ -194,8 +194,8 @@ namespace DawnOfMan
                 return false;
             }
             ResourceAttribute primaryAttribute = resourceType.getPrimaryAttribute();
-            // Passing ResourceAttribute.Count here would index past mAttributes, so the other type
-            // needs at least one non-zero attribute.
+            // Passing ResourceAttribute.Count would index past mAttributes, so a type with no
+            // non-zero attribute is beaten by any type that has one.
             if (primaryAttribute == ResourceAttribute.Count)
             {
                 return getMaxAttribute() > 0;
