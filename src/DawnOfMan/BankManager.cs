@@ -37,6 +37,15 @@ namespace DawnOfMan
                 }
                 mBanks.Add(bank);
             }
+
+            // A loaded game's saved amounts go back to the banks they were read from
+            if (mSaveState.ModifiedBanks != null)
+            {
+                foreach (var savedBank in mSaveState.ModifiedBanks)
+                {
+                    mBanks[savedBank.getIndex()].initState(savedBank);
+                }
+            }
         }
 
         public override void destroy()

@@ -33,6 +33,7 @@ namespace Game.Tests
 			GameRun.start();
 			GameRun.newGame();
 			GameRun.frames(300);
+			BankManager.CurrentInstance.getBank(0).decreaseFishAMount(0.5f);
 			quickSave();
 			Dictionary<int, Human> humans = EntityManager.CurrentInstance.getPlayerHumans().ToDictionary(h => h.getId());
 			Dictionary<int, Vector3> positions = humans.Values.ToDictionary(h => h.getId(), h => h.getPosition());
@@ -53,6 +54,7 @@ namespace Game.Tests
 			Assert.Equal(humans.Keys.OrderBy(id => id), loaded.Select(h => h.getId()).OrderBy(id => id));
 			Assert.All(loaded, h => Assert.Equal(humans[h.getId()].getName(), h.getName()));
 			Assert.All(loaded, h => Assert.True((h.getPosition() - positions[h.getId()]).magnitude < 1, h.getName() + " moved"));
+			Assert.InRange(BankManager.CurrentInstance.getBank(0).getFishAmount(), 0.49f, 0.51f);
 			Assert.False(ErrorManager.hasErrorOcurred(), GameRun.screen());
 		}
 
