@@ -11,12 +11,12 @@ namespace DawnOfMan {
 	}
 
 	/// <summary>
-	/// Hardcore allows pausing and several saves, and raiders are 1.5 times as strong as the base
-	/// factor.
+	/// Hardcore allows pausing but keeps a single save, and raiders are 1.5 times as strong as the
+	/// base factor.
 	/// </summary>
 	public class GameModeHardcore : GameMode {
 		public override bool isSingleSave() {
-			return false;
+			return true;
 		}
 		public override bool isPauseAllowed() {
 			return true;

@@ -80,6 +80,19 @@ namespace Game.Tests
 			Assert.InRange(EventManager.CurrentInstance.getGameTimeElapsed(), time - 1, time + 1);
 		}
 
+		// Hardcore keeps one save, named when the game starts; a game loaded from any other file is refused.
+		[Fact]
+		public void AHardcoreGameLoadsOnlyFromTheSaveNamedAtItsStart()
+		{
+			GameRun.start();
+			GameModeManager modes = new GameModeManager();
+			modes.initState(GameModeType.Hardcore);
+			modes.init();
+			Assert.StartsWith("hardcore_", modes.getSingleSaveName());
+			modes.checkSaveName(modes.getSingleSaveName());
+			Assert.Throws<Exception>(() => modes.checkSaveName("quicksave.sav"));
+		}
+
 		[Fact]
 		public void DeletedSaveIsNoLongerListed()
 		{
