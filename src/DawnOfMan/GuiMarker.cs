@@ -37,12 +37,6 @@ namespace DawnOfMan
       Vector2 lastPosition = mRect.position - iconSizeVector + ((new Vector2(width - iconSize, height - iconSize)) * 0.5f);
       Rect rect = new Rect(lastPosition, iconSizeVector * 3.0f);
 
-      //render element
-      mElement.setPosition(mRect.position);
-      // The element is drawn before the marker, so the marker texture is layered over it on
-      // screen.
-      mElement.render();
-
       // When the marker would start above the screen it is drawn flipped vertically through
       // inverted texture coordinates.
       if( lastPosition.y < 0 )
@@ -55,6 +49,11 @@ namespace DawnOfMan
       {
         GUI.DrawTexture(rect, mMarkerTextuire);
       }
+
+      //render element
+      mElement.setPosition(mRect.position);
+      // The element is drawn after the marker, so it stays in front of the marker texture.
+      mElement.render();
     }
 
     override public void update(float timeStep)

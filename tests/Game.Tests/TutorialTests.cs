@@ -50,7 +50,9 @@ namespace Game.Tests
 			for(int i = 0; i < 5; i++)
 			{
 				clickWorld(TerrainManager.CurrentInstance.findNearestDetail(start + new Vector3(4 * i, 0, 2), 200, 1));
-				Assert.True(GameRun.shows("ui_marker"), "no marker on the gather action:\n" + GameRun.screen());
+				// the marker stands behind the action it points at
+				int marker = GUI.Recorded.FindIndex(r => r.Text.Contains("ui_marker"));
+				Assert.True(marker >= 0 && marker < GUI.Recorded.FindLastIndex(r => r.Text.Contains("icon_context_action_gather_detail")), "no marker behind the gather action:\n" + GameRun.screen());
 				GameRun.click("icon_context_action_gather_detail");
 			}
 			clickWorld(boulder + Vector3.up * 0.5f);
