@@ -210,6 +210,10 @@ namespace DawnOfMan {
 							}
 							
 							terrainManager.setWind(wind);
+
+							// The temperature target is rolled with each weather decision and
+							// held until the next one.
+							updateTemperatureTarget();
 						}
 					}
 				} else {
@@ -218,10 +222,6 @@ namespace DawnOfMan {
 						terrainManager.setWeather(Weather.Sunny);
 					}
 				}
-				
-				// The temperature target is rerolled on every tick outside disasters, not only on
-				// weather decisions.
-				updateTemperatureTarget();
 			
 			} else {
 				// During a disaster the countdown is held at the full interval, so weather can

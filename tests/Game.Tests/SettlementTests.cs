@@ -44,6 +44,12 @@ namespace Game.Tests
 			spawnTent(15f);
 			SeasonManager seasons = SeasonManager.CurrentInstance;
 			TerrainManager terrain = TerrainManager.CurrentInstance;
+			// between weather decisions the temperature settles on one target
+			seasons.updateTemperature(1000f);
+			float settled = seasons.getTemperature();
+			GameRun.frames(20);
+			seasons.updateTemperature(1000f);
+			Assert.Equal(settled, seasons.getTemperature());
 			seasons.setTimeOfYear(0.7f);
 			Dictionary<Human, int> years = residents().ToDictionary(h => h, h => h.getYearsOld());
 
