@@ -291,6 +291,12 @@ namespace DawnOfMan
 				var testPointFloat = new Vector2(position.x, position.y) + direction * i;
 				var testPoint = new Vector2i(Mathf.RoundToInt(testPointFloat.x), Mathf.RoundToInt(testPointFloat.y));
 
+				// The walk ends at the edge, where the slope's neighbours would leave the grid.
+				if (testPoint.x < 1 || testPoint.y < 1 || testPoint.x >= mHeightmap.GetLength(0) - 1 || testPoint.y >= mHeightmap.GetLength(1) - 1)
+				{
+					break;
+				}
+
 				float height = mHeightmap[testPoint.x, testPoint.y];
 
 				if (height >= maxHeight)

@@ -60,6 +60,20 @@ namespace Game.Tests
 			Assert.Equal(0, raised);
 		}
 
+		// Ground that stays low out to the map's edge gives a lake no shore, and so no banks.
+		[Fact]
+		public void ALakeWithoutAShoreHasNoBanks()
+		{
+			GameRun.start();
+			TerrainParameters terrain = parameters();
+			// a coarser grid, where the walk out from a lake in the playable area reaches the edge
+			terrain.Heightmap.ChunkBaseSize = 7;
+			int size = terrain.getHeightmapSize();
+			RiverGenerator river = new RiverGenerator();
+			river.generate(terrain, new EnvironmentDefinition(), new ScenarioLocation { Seed = 1, River = false, Lakes = 1 }, new float[size, size], new WaterData[size, size], new RandomGenerator(1));
+			Assert.Empty(river.getBanks());
+		}
+
 		// The trees of a new game stand on the ground of their chunk.
 		[Fact]
 		public void TreesStandOnTheGround()
